@@ -1,0 +1,76 @@
+using System;
+using System.Security.Principal;
+
+namespace Branebex.Common
+{
+    public class CustomPrincipal : IPrincipal
+    {
+        private IIdentity iIdentity;
+        private string _UserName;
+
+        private string _logingID;
+        private Guid? _OU_ID;
+
+        private string _OU_Name;
+
+        private Guid? _UserID;
+        public Guid? CurrentRoleID { get; private set; }
+        public string CurrentRoleName { get; private set; }
+
+        public CustomPrincipal(IIdentity id, string data)
+        {
+            iIdentity = id;
+
+            var dd = data.Split(new char[] { '|' });
+            _logingID = (string)dd[0];
+            _UserName = (string)dd[1];
+            _OU_ID = string.IsNullOrEmpty(dd[2]) ? null : (Guid?)Guid.Parse(dd[2]);
+            _OU_Name = (string)dd[3];
+            _UserID = string.IsNullOrEmpty(dd[4]) ? null : (Guid?)Guid.Parse(dd[4]);
+            CurrentRoleName = dd[5];
+            CurrentRoleID = string.IsNullOrEmpty(dd[6]) ? null : (Guid?)Guid.Parse(dd[6]);
+        }
+
+        public Guid? UserID
+        {
+            get { return _UserID; }
+        }
+
+        public string UserName
+        {
+            get { return _UserName; }
+        }
+
+        public string LogingID
+        {
+            get { return _logingID; }
+        }
+
+        public Guid? OU_ID
+        {
+            get { return _OU_ID; }
+        }
+
+        public string OU_Name
+        {
+            get { return _OU_Name; }
+        }
+
+        #region IPrincipal 成员
+
+        public IIdentity Identity
+        {
+            get { return iIdentity; }
+        }
+
+        public bool IsInRole(string UserName)
+        {
+            if (!string.IsNullOrEmpty(UserName))
+                return true;
+            return false;
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,85 @@
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Branebex.Common.Utility
+{
+    public class HttpHelper
+    {
+        public static IWebHostEnvironment WebHostEnvironment { get; set; }
+        public static IHttpContextAccessor Accessor;
+        public static IServiceCollection ServiceCollection;
+        public static HttpContext Current
+        {
+            get
+            {
+                return Accessor.HttpContext;
+            }
+        }
+
+        public static T GetService<T>() where T : class
+        {
+            if (Accessor.HttpContext != null)
+            {
+                return Accessor.HttpContext.RequestServices.GetService<T>();
+            }
+            return ServiceCollection.BuildServiceProvider().GetService<T>();
+        }
+
+        public static IEnumerable<T> GetServices<T>()
+        {
+            if (Accessor.HttpContext != null)
+            {
+                return Accessor.HttpContext.RequestServices.GetServices<T>();
+            }
+            return ServiceCollection.BuildServiceProvider().GetServices<T>();
+        }
+        
+
+        public static object GetService(Type serviceType)
+        {
+            if (Accessor.HttpContext != null)
+            {
+                return Accessor.HttpContext.RequestServices.GetService(serviceType);
+            }
+
+            return ServiceCollection.BuildServiceProvider().GetService(serviceType);
+        }
+
+        public static IEnumerable<object> GetServices(Type serviceType)
+        {
+            if (Accessor.HttpContext != null)
+            {
+                return Accessor.HttpContext.RequestServices.GetServices(serviceType);
+            }
+
+            return ServiceCollection.BuildServiceProvider().GetServices(serviceType);
+        }
+
+
+        public static string MapPath(string url)
+        {
+
+            return Path.Combine(WebHostEnvironment.WebRootPath, url.TrimStart('~').Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar));
+        }
+
+
+        /// <summary>
+        /// 获取请求客户端`IP`
+        /// </summary>
+        /// <returns></returns>
+        public static string GetUserIp()
+        {
+            //多用于判断是否存在反向代理
+            string result = Current.Request.Headers["X-Forwarded-For"].FirstOrDefault();
+            //为空时返回直接连接请求`IP`
+            return string.IsNullOrEmpty(result)
+                ? Current.Connection.RemoteIpAddress.ToString()
+                : result;
+        }
+    }
+}
