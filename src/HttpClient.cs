@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using Newtonsoft.Json.Linq;
 
 namespace Branebex.Common
 {
@@ -181,7 +182,7 @@ namespace Branebex.Common
         /// <returns></returns>
         public static Dictionary<string, string> GetFromCollections<T>(T source) where T : class
         {
-            var sourceJson = JSON.ConvertJsonToObject.ToObject<Newtonsoft.Json.Linq.JObject>(JSON.ConvertJsonToObject.ToJson(source));
+            var sourceJson = JSON.ConvertJsonToObject.JsonToObject<Newtonsoft.Json.Linq.JObject>(JSON.ConvertJsonToObject.ToJson(source));
             var dic = new Dictionary<string, string>();
             foreach (var item in sourceJson.Properties())
             {

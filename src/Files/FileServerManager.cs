@@ -240,7 +240,7 @@ namespace Branebex.Common.Files
             {
                 using (var fs = File.Create(filename.MapPath()))
                 {
-                    fs.Write(buffer);
+                    fs.Write(buffer, 0, buffer.Length);
                 }
             }
             else

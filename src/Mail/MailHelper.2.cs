@@ -1,6 +1,5 @@
 using Branebex.Common.Utility;
 using LumiSoft.Net.Mail;
-using LumiSoft.Net.MIME;
 using LumiSoft.Net.POP3.Client;
 using System;
 using System.Collections.Generic;

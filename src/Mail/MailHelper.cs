@@ -3,7 +3,6 @@ using System.Net.Mail;
 using System.Net.Sockets;
 using LumiSoft.Net;
 using LumiSoft.Net.Mail;
-using LumiSoft.Net.MIME;
 using LumiSoft.Net.POP3.Client;
 
 namespace Branebex.Common.Mail

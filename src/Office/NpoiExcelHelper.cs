@@ -201,7 +201,7 @@ namespace Branebex.Common.Office
             // body is then flushed and closed, so nothing more can be written to this response.
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer());
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
 
@@ -465,7 +465,7 @@ namespace Branebex.Common.Office
             #endregion
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer());
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
         }
@@ -556,7 +556,7 @@ namespace Branebex.Common.Office
             }
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer());
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
         }

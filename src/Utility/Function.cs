@@ -171,7 +171,7 @@ namespace Branebex.Common.Utility
         public static int getRandom(int iMax)
         {
             if (iMax < 1) iMax = 1;
-            var ran = new Random(Environment.TickCount);
+            var ran = new Random(System.Environment.TickCount);
             return ran.Next(iMax);
         }
 

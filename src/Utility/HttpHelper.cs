@@ -10,7 +10,7 @@ namespace Branebex.Common.Utility
 {
     public class HttpHelper
     {
-        public static IWebHostEnvironment WebHostEnvironment { get; set; }
+        public static IHostingEnvironment WebHostEnvironment { get; set; }
         public static IHttpContextAccessor Accessor;
         public static IServiceCollection ServiceCollection;
         public static HttpContext Current

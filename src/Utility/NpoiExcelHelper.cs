@@ -100,7 +100,7 @@ namespace Branebex.Common.Utility
 
             ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.BLACK.index;
+            short color = HSSFColor.Black.Index;
             //设置单元格样式
             ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
             //边框样式
@@ -231,7 +231,7 @@ namespace Branebex.Common.Utility
             //将表格数据Datatable添加到Excel表格中
             HSSFWorkbook xssfworkbook = new HSSFWorkbook();
             HSSFSheet sheet = (HSSFSheet)xssfworkbook.CreateSheet("Sheet1");
-            short color = HSSFColor.BLACK.index;
+            short color = HSSFColor.Black.Index;
             //设置单元格样式
             ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
             //边框样式
@@ -388,7 +388,7 @@ namespace Branebex.Common.Utility
 
             ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.BLACK.index;
+            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
 
@@ -483,7 +483,7 @@ namespace Branebex.Common.Utility
 
             ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.BLACK.index;
+            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
             ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
@@ -782,7 +782,7 @@ namespace Branebex.Common.Utility
 
             ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.BLACK.index;
+            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
 
@@ -877,7 +877,7 @@ namespace Branebex.Common.Utility
                 // or invalid sheet names, so the tables need distinct, valid names.
                 ISheet sheet = xssfworkbook.CreateSheet(dtSource.TableName);
                 sheet.DefaultColumnWidth = 15;
-                short color = HSSFColor.BLACK.index;
+                short color = HSSFColor.Black.Index;
                 //设置单元格样式
 
 
@@ -1627,7 +1627,7 @@ namespace Branebex.Common.Utility
                 var redStyle = setCellStyle(workbook);
                 //设置红色头
                 IFont font1 = workbook.CreateFont();
-                font1.Color = HSSFColor.RED.index;
+                font1.Color = HSSFColor.Red.Index;
                 //设置字体加粗样式
                 font1.Boldweight = 32767;
                 commonStyle.SetFont(font1);
@@ -1727,7 +1727,7 @@ namespace Branebex.Common.Utility
             var redStyle = (HSSFCellStyle)workbook.CreateCellStyle();
             //设置红色头
             HSSFFont font1 = (HSSFFont)workbook.CreateFont();
-            font1.Color = HSSFColor.RED.index;
+            font1.Color = HSSFColor.Red.Index;
             redStyle.SetFont(font1);
             return redStyle;
         }

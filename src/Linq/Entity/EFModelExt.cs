@@ -18,7 +18,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using EntityFramework.Extensions;
 using Branebex.Common.Linq.DB;
-using Branebex.Common.Linq.Entity.Data;
 
 
 namespace Branebex.Common.Linq.Entity

@@ -8,7 +8,7 @@ namespace Branebex.Common.Linq.Entity
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Core.Objects;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Linq.Expressions;
     using System.Reflection;
     using System.Web;

@@ -35,7 +35,7 @@ namespace Branebex.Common.ServiceToken.ApiIdentity
             byte[] ivByte = keyBytes;
             string authKey = context.HttpContext.Request.Headers["auth-key"].ToString();
             string authDecryptStr = desHelper.Decrypt(authKey, keyBytes, ivByte);
-            var authSplit = authDecryptStr.Split('|', StringSplitOptions.RemoveEmptyEntries);
+            var authSplit = authDecryptStr.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             if (authSplit.Length != 2 || authSplit[0] != systemID || !DateTime.TryParseExact(authSplit[1], "MMyyyyddmmHHss", null, System.Globalization.DateTimeStyles.None, out DateTime sendTime))
             {
                 throw new ServiceException(-1, "无效auth-key");
