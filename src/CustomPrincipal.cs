@@ -3,7 +3,7 @@ using System.Security.Principal;
 
 namespace Branebex.Common
 {
-    public class CustomPrincipal : IPrincipal
+    public class CustomPrincipal : ICustomPrincipal
     {
         private IIdentity iIdentity;
         private string _UserName;
@@ -17,7 +17,16 @@ namespace Branebex.Common
         public Guid? CurrentRoleID { get; private set; }
         public string CurrentRoleName { get; private set; }
 
+        public CustomPrincipal()
+        {
+        }
+
         public CustomPrincipal(IIdentity id, string data)
+        {
+            ProcessData(id, data);
+        }
+
+        public void ProcessData(IIdentity id, string data)
         {
             iIdentity = id;
 
@@ -34,6 +43,24 @@ namespace Branebex.Common
         public Guid? UserID
         {
             get { return _UserID; }
+        }
+
+        Guid ICustomPrincipal.UserID
+        {
+            get { return _UserID ?? Guid.Empty; }
+            set { _UserID = value; }
+        }
+
+        public string LoginID
+        {
+            get { return _logingID; }
+            set { _logingID = value; }
+        }
+
+        public string Name
+        {
+            get { return _UserName; }
+            set { _UserName = value; }
         }
 
         public string UserName
