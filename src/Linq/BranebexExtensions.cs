@@ -117,7 +117,7 @@ namespace Branebex.Common.Linq
         public static XElement ToXml<T>(this IEnumerable<T> source) where T : class
         {
             System.Data.DataSet ds = new System.Data.DataSet("root");
-            ds.Tables.Add(source.ToTable<T>());
+            ds.Tables.Add(source.ToTable<T>().Copy());
             return XElement.Parse(ds.GetXml());
         }
 
@@ -334,7 +334,7 @@ namespace Branebex.Common.Linq
         {
             XElement xele = new XElement("root");
             System.Data.DataSet ds = new System.Data.DataSet("root");
-            ds.Tables.Add(Paging(source.AsQueryable(), pageIndex, pageSize).ToTable());
+            ds.Tables.Add(Paging(source.AsQueryable(), pageIndex, pageSize).ToTable().Copy());
             XElement sourceele = XElement.Parse(ds.GetXml());
             xele.Add(new XElement("Data",
                 sourceele.Elements("dataResult")

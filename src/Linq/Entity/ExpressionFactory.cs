@@ -127,7 +127,7 @@ namespace Branebex.Common.Linq.Entity
                 }
                 else
                 {
-                    return Expression.Call(parent, anyCall, Expression.Equal(subParameter, ParseValue(value, subType)));
+                    return Expression.Call(anyCall, parent, Expression.Lambda(Expression.Equal(subParameter, ParseValue(value, subType)), subParameter));
                 }
             }
             else if (!type.IsValueType && !type.Name.StartsWith("String")) //如果是引用类型，取下一级属性继续递归

@@ -262,8 +262,8 @@ namespace Branebex.Common.Linq.Entity
 
                 foreach (PropertyInfo pi in propertys)
                 {
-                    // A nullable property type such as int? is passed straight to DataColumn.
-                    dt.Columns.Add(pi.Name, pi.PropertyType);
+                    // A nullable property type such as int? gets a column of its underlying type.
+                    dt.Columns.Add(pi.Name, Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType);
                 }
 
                 for (int i = 0; i < list.Count; i++)
