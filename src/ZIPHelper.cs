@@ -46,7 +46,7 @@ namespace Branebex.Common
                         offset += readedLength;
                         fullLength += readedLength;
                     }
-                    string fileName = targetPath + "\\" + Path.GetFileName(packpart.Uri.LocalPath);
+                    string fileName = targetPath + "\\" + Path.GetFileName(packpart.Uri.OriginalString);
                     var fsWriter = File.Create(fileName);
                     int startIndex = 0;
                     while (true)
