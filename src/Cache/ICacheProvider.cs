@@ -123,6 +123,7 @@ namespace Branebex.Common.Cache
                 int read;
                 while (offset < XXKey.Length && (read = ReceiveStream.Read(XXKey, offset, XXKey.Length - offset)) > 0)
                     offset += read;
+                myResponse.Close();
                 value = System.Text.Encoding.UTF8.GetString(XXKey);
                 return true;
             }
@@ -138,7 +139,7 @@ namespace Branebex.Common.Cache
                 // The value travels as JSON, so Get later returns that JSON text.
                 Uri uri = new Uri(XXRoot + "manager/set?k=" + key + "&v=" + Branebex.Common.JSON.ConvertJsonToObject.ToJson(value) + "&e=" + expire);
                 System.Net.WebRequest request = System.Net.WebRequest.Create(uri);
-                System.Net.WebResponse myResponse = request.GetResponse();
+                request.GetResponse().Close();
                 return true;
             }
             catch (Exception)
@@ -152,7 +153,7 @@ namespace Branebex.Common.Cache
             {
                 Uri uri = new Uri(XXRoot + "manager/del?k=" + key);
                 System.Net.WebRequest request = System.Net.WebRequest.Create(uri);
-                System.Net.WebResponse myResponse = request.GetResponse();
+                request.GetResponse().Close();
                 return true;
             }
             catch (Exception)

@@ -153,7 +153,7 @@ namespace Branebex.Common.Mobile
             }
             ipPool.ForEach(x =>
             {
-                socket = new WebSocket(string.Format("ws://{0}:{1}", x.Value.IPAddress, x.Value.Port));
+                var socket = new WebSocket(string.Format("ws://{0}:{1}", x.Value.IPAddress, x.Value.Port));
                 socket.Connect();
                 if (sendType == SendType.HeartBeat)
                 {
