@@ -61,7 +61,7 @@ namespace Branebex.Common
                 FormsAuthenticationTicket ticket = null;
                 try
                 {
-                    ticket = FormsAuthentication.Decrypt(cookie.Value);
+                    ticket = FormsAuthentication.Decrypt(cookie.Value) ?? throw new HttpException("无效的票据");
                 }
                 catch (Exception)
                 {
@@ -93,7 +93,7 @@ namespace Branebex.Common
                 {
                     var ticket = ((FormsIdentity)httpContext.User.Identity).Ticket;
                     var tick = FormsAuthentication.Encrypt(ticket);
-                    httpContext.Response.Redirect(url + "?ssologin=1&ticket=" + tick);
+                    httpContext.Response.Redirect(url + "?ssologin=1&ticket=" + tick, false);
                 }
                 catch
                 {
@@ -116,7 +116,7 @@ namespace Branebex.Common
             FormsAuthenticationTicket ft = null;
             try
             {
-                ft = FormsAuthentication.Decrypt(ticket);
+                ft = FormsAuthentication.Decrypt(ticket) ?? throw new HttpException("无效的票据");
             }
             catch (Exception)
             {

@@ -167,7 +167,7 @@ namespace Branebex.Common
                 var tmp = new SevenZipExtractor(stream);
                 EnsureEntriesInFolder(tmp, outPutPath);
                 tmp.ExtractArchive(outPutPath);
-                using (var stream2 = new FileStream(outPutPath, FileMode.Create, FileAccess.Write))
+                using (var stream2 = new FileStream(Path.Combine(outPutPath, tmp.ArchiveFileData[0].FileName), FileMode.Create, FileAccess.Write))
                 {
                     tmp.ExtractFile(0, stream2);
                 }

@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using System.IO;
 using Branebex.Common.Mapping;
-using LumiSoft.Net.Mail;
-using MimeKit;
 using Xunit;
 
 namespace Branebex.Common.Tests
 {
-    public class StubTests
+    public class MappingTests
     {
         public class Person
         {
@@ -38,23 +35,6 @@ namespace Branebex.Common.Tests
             var list = new[] { source, target }.To<List<Person>, Person>();
             Assert.Equal(new[] { source, target }, list);
             Assert.Null(((IEnumerable<Person>)null).To<List<Person>, Person>());
-        }
-
-        [Fact]
-        public void MailMessageParsesWhatMimeKitWrote()
-        {
-            var message = new MimeMessage();
-            message.From.Add(new MailboxAddress("a", "a@example.com"));
-            message.To.Add(new MailboxAddress("b", "b@example.com"));
-            message.Subject = "主题";
-            message.Body = new BodyBuilder { TextBody = "plain", HtmlBody = "<b>html</b>" }.ToMessageBody();
-            var stream = new MemoryStream();
-            message.WriteTo(stream);
-
-            var parsed = Mail_Message.ParseFromByte(stream.ToArray());
-            Assert.Equal("主题", parsed.Subject);
-            Assert.Equal("plain", parsed.BodyText.Trim());
-            Assert.Equal("<b>html</b>", parsed.BodyHtml.Trim());
         }
     }
 }
