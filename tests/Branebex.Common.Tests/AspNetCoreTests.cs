@@ -16,8 +16,10 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
+using NPOI.XSSF.UserModel;
 using Quartz;
 using Xunit;
+using OfficeExcel = Branebex.Common.Office.NpoiExcelHelper;
 
 namespace Branebex.Common.Tests
 {
@@ -199,6 +201,161 @@ namespace Branebex.Common.Tests
             Assert.Null(provider.Get("short"));
             provider.Remove("k");
             Assert.Null(provider.Get("k"));
+        }
+
+        private static System.Data.DataTable Fruit()
+        {
+            var table = new System.Data.DataTable("Fruit");
+            table.Columns.Add("Name");
+            table.Columns.Add("Count");
+            table.Rows.Add("apple", "3");
+            table.Rows.Add("pear", "1.5");
+            return table;
+        }
+
+        [Fact]
+        public void OfficeExcelWritesFilesStreamsAndTemplates()
+        {
+            var excel = new OfficeExcel();
+            var folder = Path.Combine(site.ContentRoot, "wwwroot", "temp");
+            var name = excel.ExportToFile(Fruit(), new[] { "名称", "数量" }, folder);
+            var sheet = new HSSFWorkbook(File.OpenRead(Path.Combine(folder, name))).GetSheetAt(0);
+            Assert.Equal("数量", sheet.GetRow(0).GetCell(1).StringCellValue);
+            Assert.Equal("pear", sheet.GetRow(2).GetCell(0).StringCellValue);
+
+            sheet = new HSSFWorkbook(OfficeExcel.TableToExcelSteams(Fruit()).Result).GetSheetAt(0);
+            Assert.Equal("Count", sheet.GetRow(0).GetCell(1).StringCellValue);
+            Assert.Equal(1.5, sheet.GetRow(2).GetCell(1).NumericCellValue);
+
+            var template = new XSSFWorkbook();
+            var first = template.CreateSheet("Sheet1");
+            first.CreateRow(0).CreateCell(0).SetCellValue("title");
+            var listRow = first.CreateRow(2);
+            for (int c = 0; c < 3; c++) listRow.CreateCell(c).SetCellValue("-");
+            first.CreateRow(3).CreateCell(0).SetCellValue("footer");
+            var templateBytes = new MemoryStream();
+            template.Write(templateBytes);
+
+            var page = new Office.PageItem();
+            page.CellItemList.Add(new Office.CellItem { Row = 0, Col = 0, Value = "report" });
+            page.ListItemList.Add(new Office.ListItem { StartRow = 2, StartColumn = 0, EndColumn = 1, Values = new[] { new[] { "a", "1", "x" }, new[] { "b", "2" } } });
+            var pages = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.PageItem> { page, new Office.PageItem() });
+            var book = new XSSFWorkbook(new MemoryStream(pages.ToArray()));
+            Assert.Equal(2, book.NumberOfSheets);
+            sheet = book.GetSheetAt(0);
+            Assert.Equal("report", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal(new[] { "a", "1", "-" }, sheet.GetRow(2).Cells.Select(c => c.StringCellValue));
+            Assert.Equal(new[] { "b", "2", "-" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
+            Assert.Equal("footer", sheet.GetRow(4).GetCell(0).StringCellValue);
+            Assert.Equal("title", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
+
+            var single = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.CellItem> { new Office.CellItem { Row = 3, Col = 0, Value = "end" } },
+                new List<Office.ListItem> { page.ListItemList[0] });
+            sheet = new XSSFWorkbook(new MemoryStream(single.ToArray())).GetSheetAt(0);
+            Assert.Equal(new[] { "b", "2", "" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
+            Assert.Equal("end", sheet.GetRow(4).GetCell(0).StringCellValue);
+        }
+
+        [Fact]
+        public void OfficeExcelCreatesImportsAndMapsEntities()
+        {
+            var excel = new OfficeExcel();
+            var created = excel.CreateFile(new[] { "A", "B" });
+            Assert.StartsWith(Path.Combine(site.ContentRoot, "wwwroot", "temp"), created);
+            Assert.Equal("B", new HSSFWorkbook(File.OpenRead(created)).GetSheetAt(0).GetRow(0).GetCell(1).StringCellValue);
+
+            var book = OfficeExcel.Create(new[] { "old" });
+            book.SetValue(Fruit(), book.CreateStyle(), book.CreateStyle());
+            book.MergeColumn(1, 1, 0, 1);
+            book.DrawBorder(0, 2, 0, 1);
+            book.Save();
+            var sheet = new HSSFWorkbook(File.OpenRead(book.Path)).GetSheetAt(0);
+            Assert.Equal("Name", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal(1, sheet.NumMergedRegions);
+            Assert.Equal(NPOI.SS.UserModel.BorderStyle.Medium, sheet.GetRow(2).GetCell(1).CellStyle.BorderLeft);
+
+            var file = Path.Combine(site.ContentRoot, "data.xls");
+            var set = new System.Data.DataSet();
+            set.Tables.Add(Fruit());
+            excel.SaveInServer(set, file);
+            Assert.Equal("Name", excel.Import(file).Rows[0][0]);
+            Assert.Equal("1.5", excel.ImpotColumns(file).Rows[1]["Count"]);
+            Assert.Equal("Fruit", excel.ImpotAllExcel(file).Tables[0].TableName);
+
+            var url = OfficeExcel.EntityListToExcel2003(new Dictionary<string, string> { { "Name", "名称" }, { "Price", "价格" } },
+                new List<Product> { new Product { Name = "tea", Price = 2.5m } }, "products", "ignored");
+            Assert.StartsWith("~/temp/" + DateTime.Now.ToString("yyyy-MM-dd") + "/", url);
+            var list = OfficeExcel.ExcelToEntityList<Product>(new Dictionary<string, string> { { "Name", "名称" } }, url.MapPath(), out StringBuilder errors, out List<Product> errList);
+            Assert.Equal("tea", list.Single().Name);
+            Assert.Equal("", errors.ToString());
+        }
+
+        public class Product
+        {
+            public string Name { get; set; }
+            public decimal? Price { get; set; }
+        }
+
+        private static string Png(int width, int height, bool noise)
+        {
+            var random = new Random(1);
+            using (var bitmap = new System.Drawing.Bitmap(width, height))
+            {
+                for (int x = 0; x < width; x++)
+                    for (int y = 0; y < height; y++)
+                        bitmap.SetPixel(x, y, noise ? System.Drawing.Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)) : System.Drawing.Color.Red);
+                var stream = new MemoryStream();
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        [Fact]
+        public void ImgHelperConvertsZoomsAndCompresses()
+        {
+            using (var small = ImgHelper.Base64ToImg(Png(40, 20, false)))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Png, ImgHelper.GetImageFormat(small));
+                using (var zoomed = ImgHelper.ZoomImage((System.Drawing.Image)small.Clone(), 50, 50))
+                {
+                    Assert.Equal(50, zoomed.Width);
+                    Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((System.Drawing.Bitmap)zoomed).GetPixel(25, 25).ToArgb());
+                    Assert.Equal(0, ((System.Drawing.Bitmap)zoomed).GetPixel(25, 5).A);
+                }
+            }
+            // A noisy JPEG over 1 MB comes back recompressed (lossy), a small image unchanged.
+            var bigJpeg = new MemoryStream();
+            using (var noise = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(Png(800, 800, true)))))
+            {
+                var quality = new System.Drawing.Imaging.EncoderParameters(1);
+                quality.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+                noise.Save(bigJpeg, System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid), quality);
+            }
+            Assert.True(bigJpeg.Length > 1024 * 1024);
+            using (var original = new System.Drawing.Bitmap(new MemoryStream(bigJpeg.ToArray())))
+            using (var shrunk = (System.Drawing.Bitmap)ImgHelper.Base64ToImg(Convert.ToBase64String(bigJpeg.ToArray())))
+            {
+                Assert.Equal(original.Size, shrunk.Size);
+                Assert.Contains(Enumerable.Range(0, 50), i => original.GetPixel(i, i) != shrunk.GetPixel(i, i));
+            }
+
+            var jpeg = new MemoryStream();
+            using (var image = ImgHelper.Base64ToImg(Png(400, 400, true))) image.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            using (var zipped = ImgHelper.ZipImage(System.Drawing.Image.FromStream(new MemoryStream(jpeg.ToArray())), System.Drawing.Imaging.ImageFormat.Jpeg, 20))
+            {
+                var stream = new MemoryStream();
+                zipped.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                Assert.True(stream.Length < jpeg.Length);
+            }
+
+            var source = Path.Combine(site.ContentRoot, "photo.jpg");
+            File.WriteAllBytes(source, jpeg.ToArray());
+            var target = Path.Combine(site.ContentRoot, "photo-small.jpg");
+            Assert.True(ImgHelper.CompressImage(source, target, 90, 10));
+            Assert.True(new FileInfo(target).Length <= 10 * 1024);
+            var copy = Path.Combine(site.ContentRoot, "photo-copy.jpg");
+            Assert.True(ImgHelper.CompressImage(source, copy, 90, 10000));
+            Assert.Equal(jpeg.Length, new FileInfo(copy).Length);
         }
     }
 }
