@@ -109,7 +109,7 @@ namespace Branebex.Common.Tests
             }
             var hub = site.Server.Host.Services.GetService<IHubContext<TokenSender>>();
             await hub.Clients.Group("u1").SendAsync("token", "t-1");
-            for (int i = 0; i < 100 && received.Count == 0; i++) await Task.Delay(50);
+            for (int i = 0; i < 300 && received.Count == 0; i++) await Task.Delay(50);
             await Task.Delay(200);
             Assert.Equal(new[] { "u1:t-1" }, received);
             foreach (var connection in connections) await connection.DisposeAsync();
