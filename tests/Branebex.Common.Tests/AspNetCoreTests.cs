@@ -108,10 +108,18 @@ namespace Branebex.Common.Tests
                 connections.Add(connection);
             }
             var hub = site.Server.Host.Services.GetService<IHubContext<TokenSender>>();
-            await hub.Clients.Group("u1").SendAsync("token", "t-1");
-            for (int i = 0; i < 300 && received.Count == 0; i++) await Task.Delay(50);
+            // The group is joined in OnConnectedAsync, which may run after StartAsync returns.
+            for (int i = 0; i < 100 && received.Count == 0; i++)
+            {
+                await hub.Clients.Group("u1").SendAsync("token", "t-1");
+                await Task.Delay(100);
+            }
             await Task.Delay(200);
-            Assert.Equal(new[] { "u1:t-1" }, received);
+            lock (received)
+            {
+                Assert.NotEmpty(received);
+                Assert.All(received, r => Assert.Equal("u1:t-1", r));
+            }
             foreach (var connection in connections) await connection.DisposeAsync();
         }
 
