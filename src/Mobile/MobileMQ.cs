@@ -37,7 +37,6 @@ namespace Branebex.Common.Mobile
         private const string CONFIG_HEARTBEAT_INTERVAL_NAME = "MobileMQ_Heartbeat_Interval";
 
         private static Dictionary<string, MQAddress> _ipPool = new Dictionary<string, MQAddress>();
-        private static WebSocket socket;
 
         /// <summary>
         /// 消息发送类型
