@@ -93,7 +93,7 @@ namespace Branebex.Common
                 {
                     var ticket = ((FormsIdentity)httpContext.User.Identity).Ticket;
                     var tick = FormsAuthentication.Encrypt(ticket);
-                    httpContext.Response.Redirect(url + "?ssologin=1&ticket=" + tick, false);
+                    httpContext.Response.Redirect(url + "?ssologin=1&ticket=" + HttpUtility.UrlEncode(tick), false);
                 }
                 catch
                 {

@@ -167,9 +167,10 @@ namespace Branebex.Common
                 var tmp = new SevenZipExtractor(stream);
                 EnsureEntriesInFolder(tmp, outPutPath);
                 tmp.ExtractArchive(outPutPath);
-                using (var stream2 = new FileStream(Path.Combine(outPutPath, tmp.ArchiveFileData[0].FileName), FileMode.Create, FileAccess.Write))
+                var firstFile = tmp.ArchiveFileData.First(entry => !entry.IsDirectory);
+                using (var stream2 = new FileStream(Path.Combine(outPutPath, firstFile.FileName), FileMode.Create, FileAccess.Write))
                 {
-                    tmp.ExtractFile(0, stream2);
+                    tmp.ExtractFile(firstFile.Index, stream2);
                 }
             }
 

@@ -846,6 +846,7 @@ namespace Branebex.Common.Office
             }
             catch
             {
+                templateFileStream.Position = 0;
                 wk = new HSSFWorkbook(templateFileStream);
             }
             //设置sheet个数
@@ -929,6 +930,7 @@ namespace Branebex.Common.Office
             }
             catch
             {
+                templateFileStream.Position = 0;
                 wk = new HSSFWorkbook(templateFileStream);
             }
             var sheet = wk.GetSheetAt(sheetIndex);

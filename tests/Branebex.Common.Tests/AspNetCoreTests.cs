@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Quartz;
 using Xunit;
@@ -235,33 +236,35 @@ namespace Branebex.Common.Tests
             Assert.Equal("Count", sheet.GetRow(0).GetCell(1).StringCellValue);
             Assert.Equal(1.5, sheet.GetRow(2).GetCell(1).NumericCellValue);
 
-            var template = new XSSFWorkbook();
-            var first = template.CreateSheet("Sheet1");
-            first.CreateRow(0).CreateCell(0).SetCellValue("title");
-            var listRow = first.CreateRow(2);
-            for (int c = 0; c < 3; c++) listRow.CreateCell(c).SetCellValue("-");
-            first.CreateRow(3).CreateCell(0).SetCellValue("footer");
-            var templateBytes = new MemoryStream();
-            template.Write(templateBytes);
+            foreach (var template in new IWorkbook[] { new XSSFWorkbook(), new HSSFWorkbook() })
+            {
+                var first = template.CreateSheet("Sheet1");
+                first.CreateRow(0).CreateCell(0).SetCellValue("title");
+                var listRow = first.CreateRow(2);
+                for (int c = 0; c < 3; c++) listRow.CreateCell(c).SetCellValue("-");
+                first.CreateRow(3).CreateCell(0).SetCellValue("footer");
+                var templateBytes = new MemoryStream();
+                template.Write(templateBytes);
 
-            var page = new Office.PageItem();
-            page.CellItemList.Add(new Office.CellItem { Row = 0, Col = 0, Value = "report" });
-            page.ListItemList.Add(new Office.ListItem { StartRow = 2, StartColumn = 0, EndColumn = 1, Values = new[] { new[] { "a", "1", "x" }, new[] { "b", "2" } } });
-            var pages = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.PageItem> { page, new Office.PageItem() });
-            var book = new XSSFWorkbook(new MemoryStream(pages.ToArray()));
-            Assert.Equal(2, book.NumberOfSheets);
-            sheet = book.GetSheetAt(0);
-            Assert.Equal("report", sheet.GetRow(0).GetCell(0).StringCellValue);
-            Assert.Equal(new[] { "a", "1", "-" }, sheet.GetRow(2).Cells.Select(c => c.StringCellValue));
-            Assert.Equal(new[] { "b", "2", "-" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
-            Assert.Equal("footer", sheet.GetRow(4).GetCell(0).StringCellValue);
-            Assert.Equal("title", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
+                var page = new Office.PageItem();
+                page.CellItemList.Add(new Office.CellItem { Row = 0, Col = 0, Value = "report" });
+                page.ListItemList.Add(new Office.ListItem { StartRow = 2, StartColumn = 0, EndColumn = 1, Values = new[] { new[] { "a", "1", "x" }, new[] { "b", "2" } } });
+                var pages = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.PageItem> { page, new Office.PageItem() });
+                var book = WorkbookFactory.Create(new MemoryStream(pages.ToArray()));
+                Assert.Equal(2, book.NumberOfSheets);
+                sheet = book.GetSheetAt(0);
+                Assert.Equal("report", sheet.GetRow(0).GetCell(0).StringCellValue);
+                Assert.Equal(new[] { "a", "1", "-" }, sheet.GetRow(2).Cells.Select(c => c.StringCellValue));
+                Assert.Equal(new[] { "b", "2", "-" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
+                Assert.Equal("footer", sheet.GetRow(4).GetCell(0).StringCellValue);
+                Assert.Equal("title", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
 
-            var single = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.CellItem> { new Office.CellItem { Row = 3, Col = 0, Value = "end" } },
-                new List<Office.ListItem> { page.ListItemList[0] });
-            sheet = new XSSFWorkbook(new MemoryStream(single.ToArray())).GetSheetAt(0);
-            Assert.Equal(new[] { "b", "2", "" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
-            Assert.Equal("end", sheet.GetRow(4).GetCell(0).StringCellValue);
+                var single = excel.ExportToTemplate(new MemoryStream(templateBytes.ToArray()), new List<Office.CellItem> { new Office.CellItem { Row = 3, Col = 0, Value = "end" } },
+                    new List<Office.ListItem> { page.ListItemList[0] });
+                sheet = WorkbookFactory.Create(new MemoryStream(single.ToArray())).GetSheetAt(0);
+                Assert.Equal(new[] { "b", "2", "" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
+                Assert.Equal("end", sheet.GetRow(4).GetCell(0).StringCellValue);
+            }
         }
 
         [Fact]

@@ -133,8 +133,7 @@ namespace Branebex.Common.Tests
             Assert.Equal(302, sso.Status);
             var location = sso.Header("Location");
             Assert.StartsWith("http://sso.example/back?ssologin=1&ticket=", location);
-            var ticket = location.Substring(location.IndexOf("ticket=") + 7);
-            Assert.Equal("u1|Ann", site.Get("job.aspx", "job=validate&ticket=" + Uri.EscapeDataString(ticket)).Text);
+            Assert.Equal("u1|Ann", site.Get("job.aspx", "job=validate&" + location.Substring(location.IndexOf('?') + 1)).Text);
             Assert.Equal("null", site.Get("job.aspx", "job=validate&ticket=0A0B").Text);
         }
 
@@ -216,12 +215,14 @@ namespace Branebex.Common.Tests
 
             using (var archive = ZipFile.Open(Path.Combine(site.Root, "in.zip"), ZipArchiveMode.Create))
             {
-                foreach (var name in new[] { "a.jpg", "b.txt", "sub/c.jpg" })
+                archive.CreateEntry("pics/");
+                foreach (var name in new[] { "pics/a.jpg", "pics/b.txt", "pics/sub/c.jpg" })
                     using (var writer = new StreamWriter(archive.CreateEntry(name).Open())) writer.Write(name);
             }
             Assert.Equal("0|a.jpg,c.jpg", site.Get("job.aspx", "job=sevenzip").Text);
-            Assert.Equal("sub/c.jpg", File.ReadAllText(Path.Combine(site.Root, "out7z", "sub", "c.jpg")));
-            Assert.True(File.Exists(Path.Combine(site.Root, "outstream", "b.txt")));
+            Assert.Equal("pics/a.jpg", File.ReadAllText(Path.Combine(site.Root, "out7z", "pics", "a.jpg")));
+            Assert.Equal("pics/sub/c.jpg", File.ReadAllText(Path.Combine(site.Root, "out7z", "pics", "sub", "c.jpg")));
+            Assert.True(File.Exists(Path.Combine(site.Root, "outstream", "pics", "b.txt")));
         }
     }
 }
