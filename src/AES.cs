@@ -34,7 +34,7 @@ namespace Branebex.Common
         /// </summary>
         /// <param name="encryptString">明文</param>
         /// <param name="encryptKey">密钥</param>
-        /// <returns>返回加密后的密文,出错返回原始明文</returns>
+        /// <returns>返回加密后的密文,出错抛出异常</returns>
         public static string EncryptDES(string encryptString, string encryptKey)
         {
             try
@@ -53,7 +53,7 @@ namespace Branebex.Common
                 cStream.FlushFinalBlock();
                 return Convert.ToBase64String(mStream.ToArray());
             }
-            catch { return encryptString; }
+            catch { throw; }
         }
 
         private static byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };

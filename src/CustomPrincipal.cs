@@ -92,7 +92,7 @@ namespace Branebex.Common
 
         public bool IsInRole(string UserName)
         {
-            if (!string.IsNullOrEmpty(UserName))
+            if (!string.IsNullOrEmpty(UserName) && UserName == CurrentRoleName)
                 return true;
             return false;
         }

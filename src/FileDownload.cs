@@ -1,10 +1,14 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace Branebex.Common
 {
     public class FileDownload : IHttpHandler
     {
+        // Files that ASP.NET never serves: configuration files and the application's own folders.
+        private static readonly Regex HiddenPath = new Regex(@"^(bin|app_(code|data|globalresources|localresources|webreferences|browsers))[\\/]|\.config[\s.]*$", RegexOptions.IgnoreCase);
+
         public void ProcessRequest(HttpContext context)
         {
             context.Response.Clear();
@@ -21,7 +25,7 @@ namespace Branebex.Common
                 System.Net.WebClient wc = new System.Net.WebClient();
                 wc.DownloadFile(url, localPath);
             }
-            else if (!System.IO.File.Exists(localPath))
+            else if (!System.IO.File.Exists(localPath) || HiddenPath.IsMatch(localPath.Substring(context.Request.PhysicalApplicationPath.Length)))
             {
                 context.Response.StatusCode = 404; return;
             }

@@ -30,7 +30,8 @@ namespace Branebex.Common
                 string str1 = FormsAuthentication.Encrypt(ticket);
                 HttpCookie cookie1 = new HttpCookie(cookieName, str1);
                 cookie1.Domain = FormsAuthentication.CookieDomain;
-                cookie1.Secure = false;
+                cookie1.Secure = FormsAuthentication.RequireSSL;
+                cookie1.HttpOnly = true;
                 cookie1.Path = FormsAuthentication.FormsCookiePath;
                 cookie1.Expires = ticket.Expiration;
                 httpContext.Response.Cookies.Add(cookie1);
@@ -50,8 +51,8 @@ namespace Branebex.Common
             {
                 string rurl = httpContext.Request.Path.ToLower();
                 //默认登陆URL可以不认证
-                l_unvalidateUrl.Add(FormsAuthentication.LoginUrl.TrimStart(new char[] { '~' }));
-                if (l_unvalidateUrl.Where(w => rurl.IndexOf(w.ToLower()) >= 0).Count() == 0)
+                l_unvalidateUrl = l_unvalidateUrl.Concat(new[] { FormsAuthentication.LoginUrl.TrimStart(new char[] { '~' }) }).ToList();
+                if (l_unvalidateUrl.Where(w => rurl.StartsWith(w.ToLower())).Count() == 0)
                 {
                     httpContext.Response.Redirect(FormsAuthentication.LoginUrl + "?targetUrl=" + httpContext.Server.UrlEncode(httpContext.Request.Url.AbsoluteUri));
                 }
@@ -61,7 +62,7 @@ namespace Branebex.Common
                 FormsAuthenticationTicket ticket = null;
                 try
                 {
-                    ticket = FormsAuthentication.Decrypt(cookie.Value) ?? throw new HttpException("无效的票据");
+                    ticket = FormsAuthentication.Decrypt(cookie.Value) is FormsAuthenticationTicket t && !t.Expired ? t : throw new HttpException("无效的票据");
                 }
                 catch (Exception)
                 {
@@ -116,7 +117,7 @@ namespace Branebex.Common
             FormsAuthenticationTicket ft = null;
             try
             {
-                ft = FormsAuthentication.Decrypt(ticket) ?? throw new HttpException("无效的票据");
+                ft = FormsAuthentication.Decrypt(ticket) is FormsAuthenticationTicket t && !t.Expired ? t : throw new HttpException("无效的票据");
             }
             catch (Exception)
             {

@@ -17,7 +17,7 @@ namespace Branebex.Common
         public static void Show(string message)
         {
             Host.ClientScript.RegisterStartupScript(
-                typeof(Page), "ShowMessageBox", string.Format("alert('{0}');", message), true);
+                typeof(Page), "ShowMessageBox", string.Format("alert('{0}');", HttpUtility.JavaScriptStringEncode(message)), true);
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace Branebex.Common
         public static void Confirm(string message)
         {
             Host.ClientScript.RegisterStartupScript(
-                typeof(Page), "ConfirmMessageBox", string.Format("confirm('{0}')", message), true);
+                typeof(Page), "ConfirmMessageBox", string.Format("confirm('{0}')", HttpUtility.JavaScriptStringEncode(message)), true);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Branebex.Common
         public static void Show(string message, string url)
         {
             Host.ClientScript.RegisterStartupScript(
-                typeof(Page), "ShowMessageAndRedirct", string.Format("alert('{0}');location='{1}';", message, url), true);
+                typeof(Page), "ShowMessageAndRedirct", string.Format("alert('{0}');location='{1}';", HttpUtility.JavaScriptStringEncode(message), HttpUtility.JavaScriptStringEncode(url)), true);
         }
 
         /// <summary>
@@ -48,14 +48,14 @@ namespace Branebex.Common
         public static void ShowAndClose(string message)
         {
             Host.ClientScript.RegisterStartupScript(
-                typeof(Page), "ShowAndClose", string.Format("alert('{0}');window.close();", message), true);
+                typeof(Page), "ShowAndClose", string.Format("alert('{0}');window.close();", HttpUtility.JavaScriptStringEncode(message)), true);
         }
 
         //弹出提示框，刷新父窗口
         public static void ShowAndReloadParent(string message)
         {
             Host.ClientScript.RegisterStartupScript(
-            typeof(Page), "ShowAndReloadParent", string.Format("alert('{0}');window.parent.location.reload();", message), true);
+            typeof(Page), "ShowAndReloadParent", string.Format("alert('{0}');window.parent.location.reload();", HttpUtility.JavaScriptStringEncode(message)), true);
         }
         //刷新父窗口
         public static void ReloadParent()
@@ -67,7 +67,7 @@ namespace Branebex.Common
         public static void ShowAndScript(string message, string script)
         {
             Host.ClientScript.RegisterStartupScript(
-                typeof(Page), "ShowAndScript", string.Format("alert('{0}');{1}", message, script), true);
+                typeof(Page), "ShowAndScript", string.Format("alert('{0}');{1}", HttpUtility.JavaScriptStringEncode(message), script), true);
         }
     }
 }

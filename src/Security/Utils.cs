@@ -33,24 +33,30 @@ namespace Branebex.Common.Security
             text = Regex.Replace(text, @"<(.|\n)*?>", string.Empty);
 
             //删除与数据库相关词句  
-            text = Regex.Replace(text, @"=", "");
-            text = Regex.Replace(text, @"%", "");
-            text = Regex.Replace(text, @"'", "");
-            text = Regex.Replace(text, @"select ", "");
-            text = Regex.Replace(text, @"insert ", "");
-            text = Regex.Replace(text, @"delete ", "");
-            text = Regex.Replace(text, @"or ", "");
-            text = Regex.Replace(text, @"-- ", "");
-            text = Regex.Replace(text, @"and ", "");
-            text = Regex.Replace(text, @"where ", "");
-            text = Regex.Replace(text, @"update ", "");
-            text = Regex.Replace(text, @"script ", "");
-            text = Regex.Replace(text, @"iframe ", "");
-            text = Regex.Replace(text, @"master ", "");
-            text = Regex.Replace(text, @"exec ", "");
-            text = Regex.Replace(text, @"<", "");
-            text = Regex.Replace(text, @">", "");
-            text = Regex.Replace(text, "\r\n", "");
+            // Removal repeats until nothing changes, so a keyword rebuilt by a removal is removed too.
+            string removed;
+            do
+            {
+                removed = text;
+                text = Regex.Replace(text, @"=", "");
+                text = Regex.Replace(text, @"%", "");
+                text = Regex.Replace(text, @"'", "");
+                text = Regex.Replace(text, @"\bselect ", "");
+                text = Regex.Replace(text, @"\binsert ", "");
+                text = Regex.Replace(text, @"\bdelete ", "");
+                text = Regex.Replace(text, @"\bor ", "");
+                text = Regex.Replace(text, @"-- ", "");
+                text = Regex.Replace(text, @"\band ", "");
+                text = Regex.Replace(text, @"\bwhere ", "");
+                text = Regex.Replace(text, @"\bupdate ", "");
+                text = Regex.Replace(text, @"\bscript ", "");
+                text = Regex.Replace(text, @"\biframe ", "");
+                text = Regex.Replace(text, @"\bmaster ", "");
+                text = Regex.Replace(text, @"\bexec ", "");
+                text = Regex.Replace(text, @"<", "");
+                text = Regex.Replace(text, @">", "");
+                text = Regex.Replace(text, "\r\n", "");
+            } while (text != removed);
             return text;
         }
 

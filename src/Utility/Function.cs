@@ -17,25 +17,11 @@ namespace Branebex.Common.Utility
         public static String FilterSQLStr(string htmlStr)
         {
             htmlStr = htmlStr.Replace(";", "")
-                .Replace("&", "&#38;")
-                .Replace(" having ", "")
-                .Replace(" and ", "")
-                .Replace("+and+", "")
-                .Replace("and%20", "")
-
-                .Replace("exec ", "")
-                .Replace("select ", "")
-                .Replace("delete ", "")
-                .Replace("update ", "")
-                .Replace("count ", "");
-            htmlStr = htmlStr.Replace("chr ", "")
-                .Replace("mid ", "")
-                .Replace("master ", "")
-                .Replace("truncate ", "")
-                .Replace("char ", "")
-                .Replace("declare ", "")
-                ;
-            htmlStr = htmlStr.Replace("or ", "")
+                .Replace("&", "&#38;");
+            // Keywords are removed as whole words in any case, so "for " or "account " stay intact.
+            htmlStr = Regex.Replace(htmlStr, @"\s(having|and)\s|\+and\+|and%20|\b(exec|select|delete|update|count)\s", "", RegexOptions.IgnoreCase);
+            htmlStr = Regex.Replace(htmlStr, @"\b(chr|mid|master|truncate|char|declare)\s", "", RegexOptions.IgnoreCase);
+            htmlStr = Regex.Replace(htmlStr, @"\bor\s", "", RegexOptions.IgnoreCase)
 
                 .Replace("*", "&#42;")
                 .Replace("%", "&#37;")
@@ -123,7 +109,7 @@ namespace Branebex.Common.Utility
             if (null == url) url = "";
             if ((msg != "") && (null != msg))
             {
-                page.ClientScript.RegisterStartupScript(page.GetType(), "ShowMessage", "<script>addLoadEvent(function(){alert('" + msg + "')});</script>");
+                page.ClientScript.RegisterStartupScript(page.GetType(), "ShowMessage", "<script>addLoadEvent(function(){alert('" + HttpUtility.JavaScriptStringEncode(msg) + "')});</script>");
             }
 
             var sb = new StringBuilder();
@@ -151,13 +137,13 @@ namespace Branebex.Common.Utility
                         var regex = new Regex("[\\?|&]ref=\\d*");
                         refstr = regex.Replace(refstr, "");
                         refstr += refstr.IndexOf("?") > 0 ? "&ref=" : "?ref=";
-                        sb.Append("jsClose('" + refstr + getRandom(9999) + "')");
+                        sb.Append("jsClose('" + HttpUtility.JavaScriptStringEncode(refstr + getRandom(9999)) + "')");
                     }
                     break;
                 case "hold":
                     break;
                 default:
-                    sb.Append("jsClose('" + url + "')");
+                    sb.Append("jsClose('" + HttpUtility.JavaScriptStringEncode(url) + "')");
                     break;
             }
             sb.Append("});</script>");

@@ -13,6 +13,25 @@ namespace Branebex.Common.Utility
         public static IHostingEnvironment WebHostEnvironment { get; set; }
         public static IHttpContextAccessor Accessor;
         public static IServiceCollection ServiceCollection;
+        private static IServiceCollection builtCollection;
+        private static IServiceProvider builtProvider;
+
+        /// <summary>
+        /// Outside a request, services come from one provider built from ServiceCollection, so its
+        /// singletons are shared and it is built again only when ServiceCollection is replaced.
+        /// </summary>
+        private static IServiceProvider RootProvider
+        {
+            get
+            {
+                if (builtCollection != ServiceCollection)
+                {
+                    builtProvider = ServiceCollection.BuildServiceProvider();
+                    builtCollection = ServiceCollection;
+                }
+                return builtProvider;
+            }
+        }
         public static HttpContext Current
         {
             get
@@ -27,7 +46,7 @@ namespace Branebex.Common.Utility
             {
                 return Accessor.HttpContext.RequestServices.GetService<T>();
             }
-            return ServiceCollection.BuildServiceProvider().GetService<T>();
+            return RootProvider.GetService<T>();
         }
 
         public static IEnumerable<T> GetServices<T>()
@@ -36,7 +55,7 @@ namespace Branebex.Common.Utility
             {
                 return Accessor.HttpContext.RequestServices.GetServices<T>();
             }
-            return ServiceCollection.BuildServiceProvider().GetServices<T>();
+            return RootProvider.GetServices<T>();
         }
         
 
@@ -47,7 +66,7 @@ namespace Branebex.Common.Utility
                 return Accessor.HttpContext.RequestServices.GetService(serviceType);
             }
 
-            return ServiceCollection.BuildServiceProvider().GetService(serviceType);
+            return RootProvider.GetService(serviceType);
         }
 
         public static IEnumerable<object> GetServices(Type serviceType)
@@ -57,7 +76,7 @@ namespace Branebex.Common.Utility
                 return Accessor.HttpContext.RequestServices.GetServices(serviceType);
             }
 
-            return ServiceCollection.BuildServiceProvider().GetServices(serviceType);
+            return RootProvider.GetServices(serviceType);
         }
 
 
@@ -74,8 +93,8 @@ namespace Branebex.Common.Utility
         /// <returns></returns>
         public static string GetUserIp()
         {
-            //多用于判断是否存在反向代理
-            string result = Current.Request.Headers["X-Forwarded-For"].FirstOrDefault();
+            //多用于判断是否存在反向代理；只取最近一层代理添加的地址，客户端自带的值在它之前
+            string result = Current.Request.Headers["X-Forwarded-For"].LastOrDefault()?.Split(',').Last().Trim();
             //为空时返回直接连接请求`IP`
             return string.IsNullOrEmpty(result)
                 ? Current.Connection.RemoteIpAddress.ToString()

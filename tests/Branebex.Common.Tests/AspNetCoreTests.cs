@@ -140,7 +140,9 @@ namespace Branebex.Common.Tests
         public void HttpHelperResolvesServicesMapsPathsAndReadsClientAddresses()
         {
             Assert.Equal("TestDbLog|1|10.1.2.3|TestDbLog|1", Get("/api/services", ("X-Forwarded-For", "10.1.2.3")).Content.ReadAsStringAsync().Result);
+            Assert.Equal("TestDbLog|1|10.1.2.3|TestDbLog|1", Get("/api/services", ("X-Forwarded-For", "10.9.9.9, 10.1.2.3")).Content.ReadAsStringAsync().Result);
             Assert.IsType<TestDbLog>(HttpHelper.GetService<IDbLog>());
+            Assert.Same(HttpHelper.GetService<IDbLog>(), HttpHelper.GetService<IDbLog>());
             Assert.Single(HttpHelper.GetServices<IDbLog>());
             Assert.Equal(Path.Combine(site.ContentRoot, "wwwroot", "a", "b.txt"), HttpHelper.MapPath("~/a/b.txt"));
             Assert.Equal(Path.Combine(site.ContentRoot, "wwwroot", "a", "b.txt"), "/a/b.txt".MapPath());

@@ -17,7 +17,7 @@ namespace Branebex.Common.Tests
             var secret = AES.EncryptDES("明文 text", "12345678abc");
             Assert.NotEqual("明文 text", secret);
             Assert.Equal("明文 text", AES.DecryptDES(secret, "12345678"));
-            Assert.Equal("short", AES.EncryptDES("short", "key"));
+            Assert.ThrowsAny<ArgumentException>(() => AES.EncryptDES("short", "key"));
             Assert.Equal("not base64!", AES.DecryptDES("not base64!", "12345678"));
         }
 

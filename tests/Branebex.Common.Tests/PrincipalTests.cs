@@ -22,6 +22,8 @@ namespace Branebex.Common.Tests
             Assert.Null(principal.UserID);
             Assert.Equal("role", principal.CurrentRoleName);
             Assert.Null(principal.CurrentRoleID);
+            Assert.True(principal.IsInRole("role"));
+            Assert.False(principal.IsInRole("admin"));
 
             principal = (CustomPrincipal)CustomPrincipalFactory.Create(identity, "l|n||o|" + user + "|r|" + ou);
             Assert.Equal(user, principal.UserID);

@@ -36,6 +36,11 @@ namespace Branebex.Common.Tests
             Assert.Contains("jsSetPageBtnDisplay('1,0,1')", html);
             Assert.Contains("jsClose()", site.Get("job.aspx", "job=msgbox&url=").Text);
             Assert.Contains("jsClose('list.aspx')", site.Get("job.aspx", "job=msgbox&url=list.aspx").Text);
+
+            html = site.Get("job.aspx", "job=msgbox&url=this&m=" + Uri.EscapeDataString("it's"), null, "Mozilla/5.0", "http://h/list.aspx?x='").Text;
+            Assert.Contains("alert('it\\u0027s');", html);
+            Assert.Contains("alert('it\\u0027s')});", html);
+            Assert.Contains("jsClose('http://h/list.aspx?x=\\u0027", html);
         }
 
         [Fact]
@@ -70,6 +75,8 @@ namespace Branebex.Common.Tests
             Assert.Equal("report body", result.Text);
             Assert.Equal(404, site.Get("FileDownload.axd", "url=").Status);
             Assert.Equal(404, site.Get("FileDownload.axd", "url=files/none.txt").Status);
+            Assert.Equal(404, site.Get("FileDownload.axd", "url=web.config").Status);
+            Assert.Equal(404, site.Get("FileDownload.axd", "url=bin/Branebex.Common.dll").Status);
 
             var listener = new HttpListener();
             var port = new Random().Next(30000, 40000);
@@ -118,12 +125,17 @@ namespace Branebex.Common.Tests
             Assert.Equal("True", login.Text);
             var cookie = SessionCookie(login);
             Assert.StartsWith("auth=", cookie);
+            Assert.Contains("HttpOnly", login.Header("Set-Cookie"), StringComparison.OrdinalIgnoreCase);
 
             Assert.Equal("u1|Ann|" + user + "|admin", site.Get("job.aspx", "job=auth", cookie).Text);
             var anonymous = site.Get("job.aspx", "job=auth");
             Assert.Equal(302, anonymous.Status);
             Assert.StartsWith("/login.aspx?targetUrl=http", anonymous.Header("Location"));
             Assert.Equal("anonymous", site.Get("job.aspx", "job=auth&open=/JOB.aspx").Text);
+            Assert.Equal(302, site.Get("job.aspx/open", "job=auth").Status);
+            var stale = site.Get("job.aspx", "job=stale").Text;
+            Assert.Equal(302, site.Get("job.aspx", "job=auth", "auth=" + stale).Status);
+            Assert.Equal("null", site.Get("job.aspx", "job=validate&ticket=" + Uri.EscapeDataString(stale)).Text);
             var bad = site.Get("job.aspx", "job=auth", "auth=0102");
             Assert.Equal(302, bad.Status);
             Assert.Equal("/login.aspx", bad.Header("Location"));

@@ -130,6 +130,7 @@ namespace Branebex.Common.Tests
 
             Assert.Equal("ab&#40;1&#41;&#39;", Function.FilterSQLStr("a;b(1)'"));
             Assert.Equal("x", Function.FilterSQLStr("select x"));
+            Assert.Equal("name for my account x", Function.FilterSQLStr("SELECT name for my account or x"));
             Assert.True(Function.IsMobileNo("13812345678"));
             Assert.False(Function.IsMobileNo("12812345678"));
         }

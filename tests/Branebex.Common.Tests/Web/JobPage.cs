@@ -63,14 +63,14 @@ namespace Branebex.Common.Tests.Web
             switch (Request.QueryString["job"])
             {
                 case "msgbox":
-                    MsgBox.Show("m1");
+                    MsgBox.Show(Request.QueryString["m"] ?? "m1");
                     MsgBox.Confirm("m2");
                     MsgBox.Show("m3", "next.aspx");
                     MsgBox.ShowAndClose("m4");
                     MsgBox.ShowAndReloadParent("m5");
                     MsgBox.ReloadParent();
                     MsgBox.ShowAndScript("m6", "go();");
-                    Function.ReturnToPage(this, "bye", Request.QueryString["url"]);
+                    Function.ReturnToPage(this, Request.QueryString["m"] ?? "bye", Request.QueryString["url"]);
                     Function.SetPageRight(this, "1,0,1");
                     break;
                 case "bind":
@@ -108,6 +108,8 @@ namespace Branebex.Common.Tests.Web
                     Answer(string.Join(",", results.Select(r => r ?? "null")));
                     break;
                 case "login":
+                    // Mono reads the forms timeout only in Initialize, which ASP.NET's Timeout getter calls itself.
+                    System.Web.Security.FormsAuthentication.Initialize();
                     var helper = new FormsAuthenticationHelper();
                     Answer(helper.loginFormsAuthentication(new HttpContextWrapper(Context), "auth", Request.QueryString["data"].Split('|').ToList()).ToString());
                     break;
@@ -115,6 +117,9 @@ namespace Branebex.Common.Tests.Web
                     new FormsAuthenticationHelper().AuthenticateRequest(Context, "auth", new List<string> { Request.QueryString["open"] ?? "/open" });
                     var principal = User as CustomPrincipal;
                     Answer(principal == null ? "anonymous" : principal.LoginID + "|" + principal.Name + "|" + principal.UserID + "|" + principal.CurrentRoleName);
+                    break;
+                case "stale":
+                    Answer(System.Web.Security.FormsAuthentication.Encrypt(new System.Web.Security.FormsAuthenticationTicket(1, "u1", DateTime.Now.AddHours(-2), DateTime.Now.AddHours(-1), false, "u1|Ann||ou||admin|")));
                     break;
                 case "ticket":
                     new FormsAuthenticationHelper().AuthenticateRequest(Context, "auth", new List<string>());

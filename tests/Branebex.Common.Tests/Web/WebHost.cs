@@ -41,9 +41,9 @@ namespace Branebex.Common.Tests.Web
             host = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", Root);
         }
 
-        public WebResult Get(string page, string query = "", string cookie = null, string userAgent = "Mozilla/5.0")
+        public WebResult Get(string page, string query = "", string cookie = null, string userAgent = "Mozilla/5.0", string referer = null)
         {
-            return host.Process(page, query, cookie, userAgent);
+            return host.Process(page, query, cookie, userAgent, referer);
         }
 
         public void Dispose()
@@ -59,9 +59,9 @@ namespace Branebex.Common.Tests.Web
             return null;
         }
 
-        public WebResult Process(string page, string query, string cookie, string userAgent)
+        public WebResult Process(string page, string query, string cookie, string userAgent, string referer)
         {
-            var request = new CapturingRequest(page, query, cookie, userAgent);
+            var request = new CapturingRequest(page, query, cookie, userAgent) { Referer = referer };
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne(TimeSpan.FromSeconds(30));
             return new WebResult { Status = request.Status, Headers = request.Headers, Body = request.Body.ToArray() };
@@ -72,6 +72,7 @@ namespace Branebex.Common.Tests.Web
     {
         private readonly string cookie;
         private readonly string userAgent;
+        public string Referer;
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
         public int Status = 200;
         public readonly List<string> Headers = new List<string>();
@@ -88,6 +89,7 @@ namespace Branebex.Common.Tests.Web
         {
             if (index == HeaderCookie) return cookie;
             if (index == HeaderUserAgent) return userAgent;
+            if (index == HeaderReferer) return Referer;
             return base.GetKnownRequestHeader(index);
         }
 
