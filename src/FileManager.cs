@@ -193,7 +193,7 @@ namespace Branebex.Common
 
             File.Delete(HttpContext.Current.Server.MapPath(virtualFilePath));
 
-            if (!remoteFile.Trim().StartsWith("http://"))
+            if (!remoteFile.Trim().StartsWith("http://") && !remoteFile.Trim().StartsWith("https://"))
             {
                 path = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority);
                 if (!remoteFile.StartsWith("/"))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -9,7 +10,7 @@ namespace Branebex.Common
 {
     public class FormDataBinder
     {
-        private static Dictionary<Type, PropertyInfo> controlValueProperties = new Dictionary<Type, PropertyInfo>();
+        private static ConcurrentDictionary<Type, PropertyInfo> controlValueProperties = new ConcurrentDictionary<Type, PropertyInfo>();
 
         public event EventHandler<DataBindingEventArgs> DataItemBinding;
 
@@ -32,7 +33,7 @@ namespace Branebex.Common
                     a.property,
                     a.control,
                     controlValueProperty = GetControlValueProperty(a.control)
-                }).Where(a => a.control != null)
+                }).Where(a => a.control != null && a.controlValueProperty != null)
                 .Select(a => new BindingMapping(a.control, a.controlValueProperty, a.property))
                 .ToArray();
         }
@@ -121,7 +122,7 @@ namespace Branebex.Common
                     return controlValueProperties[controlType];
 
                 var attributes = controlType.GetCustomAttributes(typeof(ControlValuePropertyAttribute), true);
-                var valueProperty = controlType.GetProperty(((ControlValuePropertyAttribute)attributes[0]).Name);
+                var valueProperty = attributes.Length == 0 ? null : controlType.GetProperty(((ControlValuePropertyAttribute)attributes[0]).Name);
                 controlValueProperties[controlType] = valueProperty;
                 return valueProperty;
             }
@@ -144,7 +145,7 @@ namespace Branebex.Common
                 if (type.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
                     var nullableConverter = new System.ComponentModel.NullableConverter(type);
-                    return nullableConverter.ConvertTo(value, type);
+                    return Convert.ChangeType(value, nullableConverter.UnderlyingType);
                 }
                 throw new InvalidCastException(string.Format("Invalid cast from \"{0}\" to \"{1}\".",
                                                              value.GetType().FullName, type.FullName));

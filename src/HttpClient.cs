@@ -43,7 +43,7 @@ namespace Branebex.Common
                 {
                     requestStr += "&";
                 }
-                requestStr += $"{parameters.Keys.ElementAt(i)}={parameters.Values.ElementAt(i)}";
+                requestStr += $"{WebUtility.UrlEncode(parameters.Keys.ElementAt(i))}={WebUtility.UrlEncode(parameters.Values.ElementAt(i))}";
             }
             byte[] bytes = new byte[] { };
             try
@@ -54,7 +54,7 @@ namespace Branebex.Common
             }
             catch (System.Net.WebException ex)
             {
-                var stream = ex.Response.GetResponseStream();
+                var stream = ex.Response?.GetResponseStream() ?? System.IO.Stream.Null;
                 var memoryStream = new System.IO.MemoryStream();
                 stream.CopyTo(memoryStream);
                 bytes = memoryStream.ToArray();
@@ -75,7 +75,7 @@ namespace Branebex.Common
             {
                 webClient.Headers = headers;
                 var contentType = webClient.Headers.AllKeys.Where(x => x.ToLower() == "content-type").Select(x => webClient.Headers[x]).FirstOrDefault();
-                if (contentType != null)
+                if (contentType != null && !contentType.Contains("boundary="))
                 {
                     if (!contentType.TrimEnd().EndsWith(";"))
                     {
@@ -84,7 +84,7 @@ namespace Branebex.Common
                     contentType += $"boundary={boundary}";
                     webClient.Headers.Set("Content-Type", contentType);
                 }
-                else
+                else if (contentType == null)
                 {
                     webClient.Headers.Add("Content-Type", $"multipart/form-data; boundary={boundary}");
                 }
@@ -100,7 +100,7 @@ namespace Branebex.Common
             }
             catch (System.Net.WebException ex)
             {
-                var stream = ex.Response.GetResponseStream();
+                var stream = ex.Response?.GetResponseStream() ?? System.IO.Stream.Null;
                 var memoryStream = new System.IO.MemoryStream();
                 stream.CopyTo(memoryStream);
                 buffer = memoryStream.ToArray();

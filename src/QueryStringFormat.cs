@@ -78,8 +78,8 @@ namespace Branebex.Common
                     return v;
                 }
 
-                return x.Split('=').ToList();
-            }).ToDictionary(x => x[0].Trim().ToLower(), x => x[1].Trim());
+                return x.Split(new[] { '=' }, 2).ToList();
+            }).GroupBy(x => x[0].Trim().ToLower()).ToDictionary(x => x.Key, x => x.First().ElementAtOrDefault(1)?.Trim() ?? "");
 
             string value;
             if (!sp.TryGetValue(keyWord, out value))

@@ -108,7 +108,7 @@ namespace Branebex.Common
 
                 var buffer = allbuffer.Substring(allbuffer.IndexOf("Physical Size")).Substring(allbuffer.Substring(allbuffer.IndexOf("Physical Size")).IndexOf("\r\n") + 4);
 
-                buffer = buffer.Substring(buffer.IndexOf("\r\n") + 4).Substring(buffer.Substring(buffer.IndexOf("\r\n") + 4).IndexOf("\r\n") + 4);
+                buffer = buffer.Substring(buffer.IndexOf("\r\n") + 4).Substring(buffer.Substring(buffer.IndexOf("\r\n") + 4).IndexOf("\r\n") + 2);
                 buffer = buffer.Remove(buffer.LastIndexOf("\r\n"));
                 buffer = buffer.Remove(buffer.LastIndexOf("\r\n"));
                 buffer = buffer.Remove(buffer.LastIndexOf("\r\n"));
@@ -117,7 +117,8 @@ namespace Branebex.Common
                 var files = buffer.Split('#').ToList();
                 foreach (var f in files)
                 {
-                    fileList.Add(outPutPath + "\\" + f.Split(' ').Last());
+                    // 7-Zip lists the name from column 53 on, so names with spaces stay whole.
+                    fileList.Add(outPutPath + "\\" + f.Substring(53));
                 }
                 process = new Process();
                 process.StartInfo.FileName = cfg;
@@ -135,6 +136,7 @@ namespace Branebex.Common
             {
                 LogHelper.WriteLog(LogType.ServiceLog, "Error：" + e.Message);
                 Exception exx = new Exception("解压缩出错！" + e.Message);
+                throw exx;
             }
 
 
@@ -315,7 +317,7 @@ namespace Branebex.Common
                     //解决中文文件名的问题
                     zip.AlternateEncodingUsage = ZipOption.AsNecessary;
                     //变更编码方式
-                    zip.AlternateEncoding = Encoding.Unicode;
+                    zip.AlternateEncoding = Encoding.UTF8;
                     zip.AddFile(file, "\\");
                 }
                 zip.Save(path.TrimEnd('\\') + "\\" + targetFileName + ".zip");

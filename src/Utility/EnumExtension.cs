@@ -14,7 +14,7 @@ namespace Branebex.Common.Utility
         {
             var enumType = source.GetType();
             var name = Enum.GetName(enumType, source);
-            var key = enumType.Name + "-" + name;
+            var key = enumType.Name + "-" + (name ?? source.ToString());
             if (_cache.ContainsKey(key))
             {
                 return _cache[key];

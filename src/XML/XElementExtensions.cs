@@ -145,7 +145,7 @@ namespace Branebex.Common.XML
             if (string.IsNullOrEmpty(node.Value))
                 return new List<int>();
 
-            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.None).Select(x => int.Parse(x)).ToList();
+            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x)).ToList();
         }
 
 
@@ -173,7 +173,7 @@ namespace Branebex.Common.XML
             if (node == null || string.IsNullOrEmpty(node.Value))
                 return null;
 
-            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.None).Select(x => Guid.Parse(x)).ToList();
+            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => Guid.Parse(x)).ToList();
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace Branebex.Common.XML
             if (string.IsNullOrEmpty(node.Value))
                 return new List<int>();
 
-            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.None).Select(x => int.Parse(x)).ToList();
+            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x)).ToList();
         }
 
 
@@ -323,7 +323,7 @@ namespace Branebex.Common.XML
             if (node == null || string.IsNullOrEmpty(node.Value))
                 return null;
 
-            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.None).Select(x => Guid.Parse(x)).ToList();
+            return node.Value.Split(new string[] { splitChar.ToString() }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => Guid.Parse(x)).ToList();
         }
 
     }

@@ -50,11 +50,12 @@ namespace Branebex.Common.Tests
             Assert.Equal(new[] { "a.jpg", "c.jpg" }, jpgs);
             Assert.Single(ZIPHelper.GetAllFilesbyFolder(Path.Combine(folder, "in"), "*.jpg", false));
 
+            File.WriteAllText(Path.Combine(folder, "in", "说明.txt"), "D");
             var zip = ZIPHelper.PackageDirectory(Path.Combine(folder, "in") + "\\");
             using (var archive = System.IO.Compression.ZipFile.OpenRead(Path.Combine(folder, "in", "in.zip")))
             {
                 Assert.Equal(Path.Combine(folder, "in") + "\\in.zip", zip);
-                Assert.Equal(new[] { "a.jpg", "b.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "a.jpg", "b.txt", "说明.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
             }
         }
 

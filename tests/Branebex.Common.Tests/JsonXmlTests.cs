@@ -54,7 +54,7 @@ namespace Branebex.Common.Tests
         public void ElementValuesOnPresentEmptyAndMissingNodes()
         {
             var g = Guid.NewGuid();
-            var x = XElement.Parse("<r d=\"1.5\" e=\"\" l=\"1,2\"><d>2.5</d><t> 2024-01-02 </t><s> a </s><e/><l>1,2,3</l><g>" + g + "</g><n>9</n></r>");
+            var x = XElement.Parse("<r d=\"1.5\" e=\"\" l=\"1,2,\"><d>2.5</d><t> 2024-01-02 </t><s> a </s><e/><l>1,,2,3</l><g>" + g + "</g><gl>" + g + ",</gl><n>9</n></r>");
             Assert.Equal(2.5, x.Element("d").GetDoubleValue());
             Assert.Equal(1.5, x.Attribute("d").GetDoubleValue());
             Assert.Null(x.Element("e").GetDoubleValue());
@@ -72,7 +72,7 @@ namespace Branebex.Common.Tests
             Assert.Equal(9L, x.Element("n").GetLongValue());
             Assert.Equal(9m, x.Element("n").GetDecimalValue());
             Assert.Equal(g, x.Element("g").GetGuidValue());
-            Assert.Equal(new List<Guid> { g }, x.Element("g").GetGuidListValue());
+            Assert.Equal(new List<Guid> { g }, x.Element("gl").GetGuidListValue());
             Assert.Null(x.Element("e").GetGuidListValue());
 
             Assert.Equal("9", x.Element("n").ValueOrDefault());

@@ -135,13 +135,14 @@ namespace Branebex.Common.Tests
             var zip = Path.Combine(folder, "z.zip");
             using (var archive = System.IO.Compression.ZipFile.Open(zip, ZipArchiveMode.Create))
             {
-                foreach (var name in new[] { "one.txt", "two.txt" })
+                foreach (var name in new[] { "one file.txt", "two.txt" })
                     using (var writer = new StreamWriter(archive.CreateEntry(name).Open())) writer.Write(name);
             }
             var output = Path.Combine(folder, "out");
             var files = ZIPHelper.ExtractZFile(zip, output);
-            Assert.Equal(new[] { output + "\\one.txt", output + "\\two.txt" }, files.OrderBy(f => f));
+            Assert.Equal(new[] { output + "\\one file.txt", output + "\\two.txt" }, files.OrderBy(f => f));
             Assert.Equal("two.txt", File.ReadAllText(Path.Combine(output, "two.txt")));
+            Assert.ThrowsAny<Exception>(() => ZIPHelper.ExtractZFile(Path.Combine(folder, "none.zip"), output));
         }
 
         [Fact]
@@ -170,7 +171,7 @@ namespace Branebex.Common.Tests
             try
             {
                 var root = "http://localhost:" + port;
-                Assert.True(new HttpClient().Download(root + "/get", new Dictionary<string, string> { { "a", "1" }, { "b", "2" } }, out string text));
+                Assert.True(new HttpClient().Download(root + "/get", new Dictionary<string, string> { { "a", "1" }, { "b", "2&c=3" } }, out string text));
                 Assert.Equal("ok", text);
                 Assert.False(new HttpClient().Download(root + "/fail?x=0", new Dictionary<string, string> { { "a", "1" } }, out text));
                 Assert.Equal("broken", text);
@@ -181,9 +182,10 @@ namespace Branebex.Common.Tests
                 Assert.True(client.Upload(root + "/upload", out text));
                 server.Join();
 
-                Assert.StartsWith("GET /get?a=1&b=2 ", received[0]);
+                Assert.StartsWith("GET /get?a=1&b=2%26c%3D3 ", received[0]);
                 Assert.StartsWith("GET /fail?x=0&a=1 ", received[1]);
                 Assert.StartsWith("POST /upload multipart/form-data", received[2]);
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(received[2], "boundary="));
                 Assert.Contains("name=\"title\"\r\n\r\n标题\r\n", received[2]);
                 Assert.Contains("name=\"file\"; filename=\"f.txt\"\r\nContent-Type: text/plain\r\n\r\ncontent\r\n", received[2]);
             }
@@ -191,6 +193,10 @@ namespace Branebex.Common.Tests
             {
                 listener.Stop();
             }
+
+            Assert.False(new HttpClient().Download("http://localhost:" + FreePort() + "/", new Dictionary<string, string>(), out string refused));
+            Assert.False(new HttpClient().Upload("http://localhost:" + FreePort() + "/", out refused));
+            Assert.Equal("", refused);
 
             var fields = HttpClient.GetFromCollections(new { Name = "n", Count = 2 });
             Assert.Equal("n", fields["Name"]);

@@ -54,6 +54,7 @@ namespace Branebex.Common.Tests
             Assert.Contains("value=\"Ann\" name=\"Name\"", html);
             Assert.Contains("value=\"2000-01-02\"", html);
             Assert.Contains(">3</span>", html);
+            Assert.Contains("<b>4</b>", html);
             Assert.Contains("<input type=\"text\" name=\"Hidden\"", html);
             Assert.Contains("binding Name;bound Name=Ann;binding Birthday;bound Birthday=2000-01-02;binding Count;bound Count=3", html);
             Assert.Contains("<script type=\"text/javascript\" src=\"js/a.js\"></script><script type=\"text/javascript\" src=\"js/b.js\"></script>", html);

@@ -65,6 +65,8 @@ namespace Branebex.Common.Tests
             Assert.Equal("高", Level.High.GetDisplayName());
             Assert.Equal("低", Level.Low.GetDisplayName());
             Assert.Equal("None", Level.None.GetDisplayName());
+            Assert.Equal("3", (Level.Low | Level.None).GetDisplayName());
+            Assert.Equal("5", (Level.Low | (Level)4).GetDisplayName());
 
             var field = typeof(Level).GetField("Low");
             Assert.True(field.HasAttribute<DescriptionAttribute>());
@@ -127,6 +129,7 @@ namespace Branebex.Common.Tests
             Assert.Equal("7", new Uri("http://h/p?a=1&ID=7").GetQueryStringByPath("id"));
             Assert.Equal("", new Uri("http://h/p?a=1").GetQueryStringByPath("id"));
             Assert.Equal("", new Uri("http://h/p").GetQueryStringByPath("id"));
+            Assert.Equal("a=b", new Uri("http://h/p?flag&&&id=a=b&id=2").GetQueryStringByPath("id"));
 
             Assert.Equal("ab&#40;1&#41;&#39;", Function.FilterSQLStr("a;b(1)'"));
             Assert.Equal("x", Function.FilterSQLStr("select x"));

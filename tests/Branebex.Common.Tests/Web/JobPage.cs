@@ -27,7 +27,24 @@ namespace Branebex.Common.Tests.Web
         [DataProperty]
         public int? Count { get; set; }
 
+        [DataProperty]
+        public int Age { get; set; }
+
+        [DataProperty]
+        public string Note { get; set; }
+
         public string Hidden { get; set; }
+    }
+
+    [ControlValueProperty("Value")]
+    public class NumberBox : Control
+    {
+        public int? Value { get; set; }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<b>" + Value + "</b>");
+        }
     }
 
     /// <summary>
@@ -53,6 +70,8 @@ namespace Branebex.Common.Tests.Web
             form.Controls.Add(new TextBox { ID = "Birthday" });
             form.Controls.Add(new Label { ID = "Count" });
             form.Controls.Add(new TextBox { ID = "Hidden" });
+            form.Controls.Add(new NumberBox { ID = "Age" });
+            form.Controls.Add(new Literal { ID = "Note" });
             Controls.Add(new LiteralControl("</body></html>"));
             base.OnInit(e);
         }
@@ -89,7 +108,7 @@ namespace Branebex.Common.Tests.Web
                         if (a.BindingMapping.Control.ID == "Birthday") a.BindingMapping.FormatString = "yyyy-MM-dd";
                     };
                     binder.DataItemBound += (s, a) => events.Add("bound " + a.BindingMapping.Control.ID + "=" + a.DataValue);
-                    binder.BindData(new Person { Name = "Ann", Birthday = new DateTime(2000, 1, 2), Count = 3, Hidden = "no" }, form);
+                    binder.BindData(new Person { Name = "Ann", Birthday = new DateTime(2000, 1, 2), Count = 3, Age = 4, Note = "n", Hidden = "no" }, form);
                     form.Controls.Add(new LiteralControl("<pre>" + string.Join(";", events) + "</pre>"));
                     IncludeScript.Include(new[] { "~/js/a.js", "js/b.js" }, head);
                     break;
