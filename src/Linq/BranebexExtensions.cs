@@ -97,8 +97,8 @@ namespace Branebex.Common.Linq
             ds.Tables.Add(dt);
             //加载到数据集合中
             var ldata = source.AsQueryable().ToList();
-            // Columns come only from the first object's keys; later objects with a key the first
-            // lacks fail when the row is filled.
+            // Columns come from the first object's keys; a later object's new key adds its column
+            // when the row is filled.
             if (ldata.Count > 0)
             {
                 //取表结构
@@ -128,7 +128,7 @@ namespace Branebex.Common.Linq
         private static void getTableColomns<T>(IEnumerable<T> source, ref System.Data.DataTable dt) where T : class
         {
             Type elemntType = source.AsQueryable().ElementType;
-            if (elemntType.IsClass)
+            if (elemntType.IsClass || elemntType.IsInterface)
             {
                 PropertyInfo[] properties = elemntType.GetProperties(BindingFlags.Instance | BindingFlags.Public);
                 foreach (PropertyInfo pinfo in properties)
@@ -147,9 +147,10 @@ namespace Branebex.Common.Linq
                         {
                             if (pi.PropertyType.IsValueType || pi.PropertyType.Name.StartsWith("String")) //只处理值类型数据
                             {
-                                // Nested property names that clash with an existing column are
-                                // skipped, so the first column with that name wins.
-                                if (!dt.Columns.Contains(pi.Name))
+                                // Nested property names that clash with an existing column or a
+                                // top-level property are skipped, so the first column with that
+                                // name wins and a top-level property always keeps its own.
+                                if (!dt.Columns.Contains(pi.Name) && !properties.Any(p => p.Name == pi.Name))
                                 {
                                     dt.Columns.Add(pi.Name, getOjectTypeOrDefault(pi));
                                 }
@@ -193,14 +194,14 @@ namespace Branebex.Common.Linq
                     else //针对复合类型执行解析
                     {
                         var obj = pinfo.GetValue(firstSource,null);
-                        // A null complex property on the first item throws here.
-                        Type childtype = obj.GetType();
+                        // A null complex property on the first item falls back to the declared type.
+                        Type childtype = obj?.GetType() ?? pinfo.PropertyType;
                         PropertyInfo[] cproperties = childtype.GetProperties(BindingFlags.Instance | BindingFlags.Public);
                         foreach (PropertyInfo cpi in cproperties)
                         {
                             if (cpi.PropertyType.IsValueType || cpi.PropertyType.Name.StartsWith("String"))
                             {
-                                if (!dt.Columns.Contains(cpi.Name))
+                                if (!dt.Columns.Contains(cpi.Name) && !properties.Any(p => p.Name == cpi.Name))
                                 {
                                     dt.Columns.Add(cpi.Name, getOjectTypeOrDefault(cpi));
                                 }
@@ -247,21 +248,23 @@ namespace Branebex.Common.Linq
                     {
                         if (pinfo.PropertyType.IsValueType || pinfo.PropertyType.Name.StartsWith("String")) //只处理值类型数据
                         {
-                            dr[pinfo.Name] = getOjectValueOrDefault(item, pinfo);
+                            // Properties that only a derived item has get no column, so they are skipped.
+                            if (dt.Columns.Contains(pinfo.Name)) dr[pinfo.Name] = getOjectValueOrDefault(item, pinfo);
 
                         }
                         else //执行二级的解析
                         {
                             var childItem = pinfo.GetValue(item, null);
-                            // A null complex property on any item throws here.
+                            // A null complex property leaves its columns empty in this row.
+                            if (childItem == null) continue;
                             Type ctype = childItem.GetType();
                             PropertyInfo[] cproperties = ctype.GetProperties(BindingFlags.Instance | BindingFlags.Public);
                             foreach (PropertyInfo cpi in cproperties)
                             {
-                                if (cpi.PropertyType.IsValueType || cpi.PropertyType.Name.StartsWith("String")) //只处理值类型数据
+                                if ((cpi.PropertyType.IsValueType || cpi.PropertyType.Name.StartsWith("String")) && dt.Columns.Contains(cpi.Name) && !properties.Any(p => p.Name == cpi.Name)) //只处理值类型数据
                                 {
                                     // When nested names clash, a later nested property overwrites
-                                    // the value in the same column.
+                                    // the value in the same column; a top-level property keeps its own.
                                     dr[cpi.Name] = getOjectValueOrDefault(childItem, cpi);
                                 }
                             }
@@ -282,8 +285,8 @@ namespace Branebex.Common.Linq
                 DataRow dr = dt.NewRow();
                 foreach (string key in lcollection)
                 {
-                    // Every value is assigned by key; an object with a key the first object lacked
-                    // throws because the column does not exist.
+                    // Every value is assigned by key; a key the first object lacked gets its column here.
+                    if (!dt.Columns.Contains(key)) dt.Columns.Add(key);
                     dr[key] = ((IDictionary<string,object>)s)[key];
                 }
                 dt.Rows.Add(dr);

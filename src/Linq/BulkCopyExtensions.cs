@@ -113,9 +113,9 @@ namespace Branebex.Common.Linq
         {
             bool result = true;
             if (conn.State == ConnectionState.Closed) conn.Open();
-            // Everything runs in a transaction of its own; with needCommit false it is neither
-            // committed nor returned, so its fate is left to the connection.
-            SqlTransaction stran = conn.BeginTransaction();
+            // Everything runs in a transaction of its own; with needCommit false none is opened,
+            // and SqlBulkCopy commits the rows as it writes them.
+            SqlTransaction stran = needCommit ? conn.BeginTransaction() : null;
             try
             {
                 using (SqlBulkCopy sc = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, stran))
@@ -130,7 +130,7 @@ namespace Branebex.Common.Linq
             catch (Exception ex)
             {
                 result = false;
-                stran.Rollback();
+                stran?.Rollback();
                 throw ex;
             }
             return result;

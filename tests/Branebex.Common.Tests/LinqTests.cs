@@ -45,6 +45,7 @@ namespace Branebex.Common.Tests
             public string Code { get; set; }
             public string CustomerName { get; set; }
             public string Missing { get; set; }
+            public int Count { get; set; }
         }
 
         private static readonly List<Order> Orders = new List<Order>
@@ -110,6 +111,7 @@ namespace Branebex.Common.Tests
         {
             var query = Orders.AsQueryable();
             Assert.Equal(new[] { 1, 3 }, query.DynamicInWhere("Id", new List<int> { 1, 3, 5 }).Select(o => o.Id).ToArray());
+            Assert.Equal(new[] { 2 }, query.DynamicInWhere("Id", new[] { 2, 4 }).Select(o => o.Id).ToArray());
             Assert.Equal(new[] { 3, 2, 1 }, query.OrderBy("Total", false).Select(o => o.Id).ToArray());
             Assert.Equal(new[] { 1, 2, 3 }, query.OrderBy("Code", true).Select(o => o.Id).ToArray());
             Assert.Throws<ArgumentException>(() => query.OrderBy("Nope", true));
@@ -123,6 +125,7 @@ namespace Branebex.Common.Tests
             Assert.Equal("BC2", views[1].Code);
             Assert.Equal("Bob", views[1].CustomerName);
             Assert.Null(views[1].Missing);
+            Assert.Equal(0, views[0].Count);
         }
 
         [Fact]

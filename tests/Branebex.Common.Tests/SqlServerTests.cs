@@ -97,6 +97,8 @@ namespace Branebex.Common.Tests
                 var connection = SqlConnectionManager.GetConnection("Shop");
                 Assert.Contains("Initial Catalog=Shop", connection.ConnectionString);
                 Assert.Same(connection, SqlConnectionManager.GetConnection("Shop"));
+                SqlConnectionManager.InitConnections();
+                Assert.NotSame(connection, SqlConnectionManager.GetConnection("Shop"));
                 SqlConnectionManager.CloseConnections();
                 Assert.Equal(ConnectionState.Closed, connection.State);
             }

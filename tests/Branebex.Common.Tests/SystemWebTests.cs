@@ -166,6 +166,7 @@ namespace Branebex.Common.Tests
             Assert.Equal("False|null", site.Get("job.aspx", "job=connections").Text);
             Assert.Equal(first.Text + "|True|False", site.Get("job.aspx", "job=connections&clear=1", cookie).Text);
             Assert.Equal("False|null", site.Get("job.aspx", "job=connections", cookie).Text);
+            Assert.Equal("True|True", site.Get("nosession.axd").Text);
         }
 
         [Fact]
@@ -177,6 +178,8 @@ namespace Branebex.Common.Tests
             site.Get("job.aspx", "job=sort&by=Name&asc=0", cookie);
             Assert.Equal("4:ba", site.Get("job.aspx", "job=grid&kind=query", cookie).Text);
             Assert.Equal("4:bcad", site.Get("job.aspx", "job=grid&kind=all", cookie).Text);
+            site.Get("job.aspx", "job=sort&by=Count&asc=1", cookie);
+            Assert.Equal("4:cba", site.Get("job.aspx", "job=grid&kind=list", cookie).Text);
         }
 
         [Fact]

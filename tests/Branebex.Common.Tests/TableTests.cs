@@ -19,7 +19,23 @@ namespace Branebex.Common.Tests
             public Team Team { get; set; }
         }
 
-        public class Team
+        public interface INamed
+        {
+            string Name { get; }
+        }
+
+        public class Player : Person
+        {
+            public int Number { get; set; }
+        }
+
+        public class Member
+        {
+            public Team Team { get; set; }
+            public string Name { get; set; }
+        }
+
+        public class Team : INamed
         {
             public string Title { get; set; }
             public string Name { get; set; }
@@ -47,7 +63,7 @@ namespace Branebex.Common.Tests
             Assert.Equal(typeof(int), table.Columns["Age"].DataType);
             Assert.Equal(DBNull.Value, table.Rows[1]["Age"]);
             Assert.Equal("t3", table.Rows[2]["Title"]);
-            Assert.Equal("n3", table.Rows[2]["Name"]);
+            Assert.Equal("p3", table.Rows[2]["Name"]);
 
             dynamic a = new ExpandoObject();
             a.X = 1; a.Y = "y";
@@ -56,12 +72,33 @@ namespace Branebex.Common.Tests
         }
 
         [Fact]
+        public void ToTableTakesMissingNestedObjectsDerivedItemsInterfacesAndNewKeys()
+        {
+            var people = People();
+            people[0].Team = null;
+            people.Add(new Player { Name = "p6", Number = 9, Team = new Team { Title = "t6", Name = "n6" } });
+            var table = people.ToTable();
+            Assert.Equal(DBNull.Value, table.Rows[0]["Title"]);
+            Assert.Equal("p6", table.Rows[5]["Name"]);
+            Assert.False(table.Columns.Contains("Number"));
+
+            Assert.Equal("member", new List<Member> { new Member { Team = new Team { Title = "t", Name = "team" }, Name = "member" } }.ToTable().Rows[0]["Name"]);
+            Assert.Equal("n", new List<INamed> { new Team { Title = "t", Name = "n" } }.ToTable().Rows[0]["Name"]);
+
+            dynamic a = new ExpandoObject();
+            a.X = 1;
+            dynamic b = new ExpandoObject();
+            b.X = 2; b.Z = "z";
+            Assert.Equal("z", new List<ExpandoObject> { a, b }.ToTable().Rows[1]["Z"]);
+        }
+
+        [Fact]
         public void XmlAndPaging()
         {
             var xml = People().ToXml();
             Assert.Equal(5, xml.Elements("dataResult").Count());
             var page = People().ToPageXml(2, 2);
-            Assert.Equal(new[] { "n3", "n4" }, page.Element("Data").Elements("dataResult").Select(e => e.Element("Name").Value).ToArray());
+            Assert.Equal(new[] { "p3", "p4" }, page.Element("Data").Elements("dataResult").Select(e => e.Element("Name").Value).ToArray());
             Assert.Equal("5", page.Element("AllCount").Value);
             Assert.Equal(new[] { "p1", "p2" }, People().Paging(0, 2).Select(p => p.Name).ToArray());
 

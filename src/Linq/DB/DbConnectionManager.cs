@@ -42,9 +42,8 @@ namespace Branebex.Common.Linq.DB
             }
             set
             {
-                // The setter checks only HttpContext, not Session, so it throws where Session is
-                // null even though the getter falls back to the cache in that case.
-                if (HttpContext.Current != null)
+                // Like the getter, a request without session state falls back to the cache.
+                if (HttpContext.Current != null && HttpContext.Current.Session != null)
                 {
                     HttpContext.Current.Session["IsGlobalConnectionStarted"] = value;
                 }
@@ -57,7 +56,7 @@ namespace Branebex.Common.Linq.DB
 
         public static void AddConnection(string contextKey, DbConnection db)
         {
-            if (HttpContext.Current != null)
+            if (HttpContext.Current != null && HttpContext.Current.Session != null)
             {
                 // In a web request the connection is stored per session under its
                 // connection-string name.
@@ -65,15 +64,14 @@ namespace Branebex.Common.Linq.DB
             }
             else
             {
-                // Dictionary.Add throws if the key is already present, so in a non-web process
-                // each name can be added only once until ClearConnection resets the dictionary.
-                ConnectionCache.ConnectionContexts.Add(contextKey, db);
+                // Outside a session, a name added again replaces the earlier connection.
+                ConnectionCache.ConnectionContexts[contextKey] = db;
             }
         }
 
         public static void CloseConnections()
         {
-            if (HttpContext.Current != null)
+            if (HttpContext.Current != null && HttpContext.Current.Session != null)
             {
                 // Only keys that match configured connection-string names are visited in the
                 // session.
@@ -101,7 +99,7 @@ namespace Branebex.Common.Linq.DB
 
         public static void ClearConnection()
         {
-            if (HttpContext.Current != null)
+            if (HttpContext.Current != null && HttpContext.Current.Session != null)
             {
                 foreach (ConnectionStringSettings connection in ConfigurationManager.ConnectionStrings)
                 {
@@ -122,7 +120,7 @@ namespace Branebex.Common.Linq.DB
 
         internal static DbConnection GetConnection(string contextKey)
         {
-            if (HttpContext.Current != null)
+            if (HttpContext.Current != null && HttpContext.Current.Session != null)
             {
                 return (DbConnection)HttpContext.Current.Session[contextKey];
             }

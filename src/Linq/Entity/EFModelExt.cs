@@ -187,6 +187,7 @@ inner join " + tempTableName + " tmp on ";
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -272,6 +273,7 @@ inner join " + tempTableName + " tmp on ";
             }
             catch
             {
+                throw;
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -52,8 +53,9 @@ namespace Branebex.Common.Linq.Entity
         {
             var parameter = Expression.Parameter(typeof(TSource), "x");
             MemberExpression memberExpression = Expression.Property(parameter, propertyName);
-            // Contains is looked up on the runtime list type, so the value list must not be null.
-            var method = valueList.GetType().GetMethod("Contains");
+            // Contains is looked up on the runtime list type, so the value list must not be null; an
+            // array has none of its own and uses its ICollection<T>.Contains.
+            var method = valueList.GetType().GetMethod("Contains") ?? typeof(ICollection<TListType>).GetMethod("Contains");
             Expression where = Expression.Call(Expression.Constant(valueList), method, memberExpression);
 
             var result = Expression.Lambda<Func<TSource, bool>>(where, new ParameterExpression[] { parameter });
@@ -333,7 +335,7 @@ namespace Branebex.Common.Linq.Entity
         }
 
         //静态缓存对象
-        private static readonly Dictionary<string, Expression> _cache = new Dictionary<string, Expression>();
+        private static readonly ConcurrentDictionary<string, Expression> _cache = new ConcurrentDictionary<string, Expression>();
 
         //根据KEY获取缓存的表达式， 如果没有，则创建并添加到缓存
         private static Expression<Func<TSource, TResult>> GetSelectExpression<TResult>()
@@ -392,8 +394,10 @@ namespace Branebex.Common.Linq.Entity
                                                      , IEnumerable<PropertyInfo> sourceProperties)
         {
 
-            // Names match exactly, case included.
-            PropertyInfo sourceProperty = sourceProperties.FirstOrDefault(w => w.Name == resultProperty.Name);//匹配相同名称的属性
+            // Names match exactly, case included, and a source property whose type the result
+            // property cannot take is ignored.
+            Type resultType = ((PropertyInfo)resultProperty).PropertyType;
+            PropertyInfo sourceProperty = sourceProperties.FirstOrDefault(w => w.Name == resultProperty.Name && resultType.IsAssignableFrom(w.PropertyType));//匹配相同名称的属性
 
             string[] propertyNames;
 
@@ -418,7 +422,7 @@ namespace Branebex.Common.Linq.Entity
                     if (sourceProperty != null)
                     {
                         var finalSourceProperty = sourceProperty.PropertyType.GetProperties()
-                                                               .FirstOrDefault(src => src.Name == propertyNames[1]);
+                                                               .FirstOrDefault(src => src.Name == propertyNames[1] && resultType.IsAssignableFrom(src.PropertyType));
 
                         if (finalSourceProperty != null)
                         {

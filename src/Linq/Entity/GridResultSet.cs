@@ -47,13 +47,12 @@ namespace Branebex.Common.Linq.Entity
 
             if (_orderby.isAsc)
             {
-                // Values are compared as text, so 10 sorts before 9, and null counts as an empty
-                // string.
-                return Convert.ToString(sourceVal).CompareTo(Convert.ToString(targetVal));
+                // Values are compared by their own type, so 9 sorts before 10, and null sorts first.
+                return System.Collections.Comparer.Default.Compare(sourceVal, targetVal);
             }
             else
             {
-                return Convert.ToString(targetVal).CompareTo(Convert.ToString(sourceVal));
+                return System.Collections.Comparer.Default.Compare(targetVal, sourceVal);
             }
         }
 

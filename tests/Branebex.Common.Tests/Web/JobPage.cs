@@ -36,6 +36,21 @@ namespace Branebex.Common.Tests.Web
         public string Hidden { get; set; }
     }
 
+    /// <summary>
+    /// A handler without session state, where connections are kept per process.
+    /// </summary>
+    public class NoSessionHandler : IHttpHandler
+    {
+        public bool IsReusable => false;
+
+        public void ProcessRequest(HttpContext context)
+        {
+            SqlConnectionManager.InitConnections();
+            context.Response.Write(DbConnectionManager.IsGlobalConnectionStarted + "|" + (SqlConnectionManager.GetConnection("Shop") != null));
+            SqlConnectionManager.ClearConnection();
+        }
+    }
+
     [ControlValueProperty("Value")]
     public class NumberBox : Control
     {
@@ -165,7 +180,7 @@ namespace Branebex.Common.Tests.Web
                     Answer("ok");
                     break;
                 case "grid":
-                    var people = new[] { "b", "c", "a", "d" }.Select(n => new Person { Name = n }).ToList();
+                    var people = new[] { "b", "c", "a", "d" }.Select((n, i) => new Person { Name = n, Count = new[] { 10, 9, 100, 2 }[i] }).ToList();
                     IGridResultSet<Person> grid;
                     switch (Request.QueryString["kind"])
                     {
