@@ -36,8 +36,8 @@ namespace Branebex.Common.Cache
         /// <returns>键值对象</returns>
         public static object Add(string key, object entry)
         {
-            // The default lifetime is one hour past the local clock, the same clock
-            // HttpCacheProvider subtracts from.
+            // The default lifetime is one hour past the local clock; the providers take a local
+            // time as the same moment in UTC.
             return cacheProvider.Add(key, entry, DateTime.Now.AddHours(1));
         }
 

@@ -8,9 +8,9 @@ namespace Branebex.Common.Cache
     public static class CacheProvider
     {
         /// <summary>
-        /// 配置
+        /// 配置（只有 MemoryCacheProvider 有 Config）
         /// </summary>
-        public static void Config<T>(IServiceCollection service) where T : ICacheProvider, new()
+        public static void Config<T>(IServiceCollection service) where T : MemoryCacheProvider, new()
         {
              new T().Config(service);
         }

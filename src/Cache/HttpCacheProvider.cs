@@ -33,7 +33,7 @@ namespace Branebex.Common.Cache
                 // The expiry becomes a sliding window measured from now. An expiry one hour ahead
                 // gives one hour, renewed on each read. A past expiry gives a negative interval,
                 // which Cache.Insert rejects.
-                cache.Insert(key, entry, null, System.Web.Caching.Cache.NoAbsoluteExpiration, utcExpiry.Subtract(DateTime.Now), CacheItemPriority.High, null);
+                cache.Insert(key, entry, null, System.Web.Caching.Cache.NoAbsoluteExpiration, utcExpiry.ToUniversalTime().Subtract(DateTime.UtcNow), CacheItemPriority.High, null);
                 result = entry;
             }
             return result;
@@ -69,11 +69,11 @@ namespace Branebex.Common.Cache
             var result = Get(key);
             if (result == null)
             {
-                cache.Insert(key, entry, null, System.Web.Caching.Cache.NoAbsoluteExpiration, utcExpiry.Subtract(DateTime.Now), CacheItemPriority.High, null);
+                cache.Insert(key, entry, null, System.Web.Caching.Cache.NoAbsoluteExpiration, utcExpiry.ToUniversalTime().Subtract(DateTime.UtcNow), CacheItemPriority.High, null);
                 result = entry;
             }
             else
-                cache[key] = entry;
+                cache.Insert(key, entry, null, System.Web.Caching.Cache.NoAbsoluteExpiration, utcExpiry.ToUniversalTime().Subtract(DateTime.UtcNow), CacheItemPriority.High, null);
         }
     }
 }

@@ -36,6 +36,7 @@ namespace Branebex.Common.Cache
                 // StoreMode.Add writes only if the server still lacks the key, so a value stored
                 // by another client in between is kept.
                 Client.Store(Enyim.Caching.Memcached.StoreMode.Add, key, entry, utcExpiry);
+                result = entry;
             }
 
             return result;
@@ -127,6 +128,12 @@ namespace Branebex.Common.Cache
                 value = System.Text.Encoding.UTF8.GetString(XXKey);
                 return true;
             }
+            catch (System.Net.WebException e)
+            {
+                // An error status (a miss) still holds a response that must be closed.
+                e.Response?.Close();
+                return false;
+            }
             catch (Exception)
             {
                 return false;
@@ -137,7 +144,7 @@ namespace Branebex.Common.Cache
             try
             {
                 // The value travels as JSON, so Get later returns that JSON text.
-                Uri uri = new Uri(XXRoot + "manager/set?k=" + key + "&v=" + Branebex.Common.JSON.ConvertJsonToObject.ToJson(value) + "&e=" + expire);
+                Uri uri = new Uri(XXRoot + "manager/set?k=" + key + "&v=" + Uri.EscapeDataString(Branebex.Common.JSON.ConvertJsonToObject.ToJson(value)) + "&e=" + expire);
                 System.Net.WebRequest request = System.Net.WebRequest.Create(uri);
                 request.GetResponse().Close();
                 return true;
@@ -156,6 +163,11 @@ namespace Branebex.Common.Cache
                 request.GetResponse().Close();
                 return true;
             }
+            catch (System.Net.WebException e)
+            {
+                e.Response?.Close();
+                return false;
+            }
             catch (Exception)
             {
                 return false;
@@ -170,6 +182,7 @@ namespace Branebex.Common.Cache
             if (!TryGet(key, out value))
             {
                 Store(key, entry);
+                value = entry;
             }
 
             return value;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -36,7 +37,7 @@ namespace Branebex.Common.Mobile
     {
         private const string CONFIG_HEARTBEAT_INTERVAL_NAME = "MobileMQ_Heartbeat_Interval";
 
-        private static Dictionary<string, MQAddress> _ipPool = new Dictionary<string, MQAddress>();
+        private static ConcurrentDictionary<string, MQAddress> _ipPool = new ConcurrentDictionary<string, MQAddress>();
 
         /// <summary>
         /// 消息发送类型
@@ -84,7 +85,7 @@ namespace Branebex.Common.Mobile
         {
             if (!_ipPool.ContainsKey(key))
             {
-                _ipPool.Add(key, new MQAddress()
+                _ipPool.TryAdd(key, new MQAddress()
                 {
                     IPAddress = ip,
                     Port = port
@@ -108,7 +109,7 @@ namespace Branebex.Common.Mobile
         /// <param name="key">信息唯一标识KEY</param>
         public static void Remove(string key)
         {
-            _ipPool.Remove(key);
+            _ipPool.TryRemove(key, out _);
         }
 
         /// <summary>
@@ -160,6 +161,7 @@ namespace Branebex.Common.Mobile
                     {
                         Remove(x.Key);
                     }
+                    socket.Close();
                 }
                 else
                 {

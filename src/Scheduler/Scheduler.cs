@@ -49,7 +49,7 @@ namespace Branebex.Common.Scheduler
             {
                 assembly = Assembly.GetEntryAssembly();
             }
-            jobList = assembly.GetTypes().Where(x => x.GetInterfaces().Any(i => i.Name == "IJob")).ToList();//获取当前Assambly中的Job
+            jobList = assembly.GetTypes().Where(x => !x.IsAbstract && x.GetInterfaces().Any(i => i.Name == "IJob")).ToList();//获取当前Assambly中的Job
             schedulerJobDic = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
             foreach (Type jobType in jobList)
             {

@@ -53,13 +53,20 @@ namespace Branebex.Common.Tests
         }
     }
 
+    public abstract class BaseJob : IJob
+    {
+        public abstract Task Execute(IJobExecutionContext context);
+    }
+
     public class IntervalJob : IJob
     {
         public static int Runs;
+        public static readonly HashSet<IntervalJob> Instances = new HashSet<IntervalJob>();
 
         public Task Execute(IJobExecutionContext context)
         {
             System.Threading.Interlocked.Increment(ref Runs);
+            lock (Instances) Instances.Add(this);
             return Task.CompletedTask;
         }
     }
@@ -104,7 +111,7 @@ namespace Branebex.Common.Tests
             services.AddApiIdentity<TestSystemService>();
             services.AddSingleton<IDbLog, TestDbLog>();
             services.UseBranebexDes();
-            new MemoryCacheProvider().Config(services);
+            CacheProvider.Config<MemoryCacheProvider>(services);
             services.AddQuartz(typeof(Startup).Assembly);
             HttpHelper.ServiceCollection = services;
         }

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Branebex.Common.Files;
 using Branebex.Common.Log;
+using Branebex.Common.Scheduler;
 using Branebex.Common.ServiceToken;
 using Branebex.Common.Utility;
 using Microsoft.AspNetCore.Http.Connections;
@@ -134,6 +135,11 @@ namespace Branebex.Common.Tests
             Assert.NotNull(scheduler.GetJobDetail(new JobKey(typeof(IntervalJob).FullName, typeof(IntervalJob).Namespace)).Result);
             Assert.Null(scheduler.GetJobDetail(new JobKey(typeof(IdleJob).FullName, typeof(IdleJob).Namespace)).Result);
             Assert.Equal(0, IdleJob.Runs);
+            // Each run gets its own scoped job, and only concrete jobs are registered.
+            lock (IntervalJob.Instances) Assert.True(IntervalJob.Instances.Count >= 2);
+            var services = new ServiceCollection();
+            services.AddQuartz(typeof(Startup).Assembly);
+            Assert.DoesNotContain(services, d => d.ImplementationType != null && d.ImplementationType.IsAbstract);
         }
 
         [Fact]

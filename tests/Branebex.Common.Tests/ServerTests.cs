@@ -42,7 +42,7 @@ namespace Branebex.Common.Tests
             var key = Guid.NewGuid().ToString("N");
             var expiry = DateTime.UtcNow.AddMinutes(5);
             Assert.Null(cache.Get(key));
-            Assert.Null(cache.Add(key, "one", expiry));
+            Assert.Equal("one", cache.Add(key, "one", expiry));
             Assert.Equal(stored("one"), cache.Add(key, "two", expiry));
             Assert.Equal(stored("one"), cache.Get(key));
             cache.Set(key, "three", expiry);
@@ -66,6 +66,9 @@ namespace Branebex.Common.Tests
         public void XXProviderUsesTheXixicacheService()
         {
             CheckCacheProvider(new XXProvider(), value => "\"" + value + "\"");
+            var cache = new XXProvider();
+            cache.Set("odd", "a&b+c#d", DateTime.UtcNow.AddMinutes(1));
+            Assert.Equal("\"a&b+c#d\"", cache.Get("odd"));
         }
 
         [Fact]
@@ -236,6 +239,8 @@ namespace Branebex.Common.Tests
                 // The heartbeat drops k2 while its server is gone, so a new server there gets nothing.
                 servers[1].Stop();
                 Thread.Sleep(1500);
+                // Heartbeat connections are closed after their ping.
+                Assert.True(servers[0].WebSocketServices["/"].Sessions.Count <= 1);
                 servers[1] = new WebSocketServer(IPAddress.Loopback, ports[1], false) { ReuseAddress = true };
                 servers[1].AddWebSocketService<Receiver>("/");
                 servers[1].Start();
