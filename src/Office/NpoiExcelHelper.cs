@@ -201,7 +201,7 @@ namespace Branebex.Common.Office
             // body is then flushed and closed, so nothing more can be written to this response.
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, (int)ms.Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
 
@@ -465,7 +465,7 @@ namespace Branebex.Common.Office
             #endregion
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, (int)ms.Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
         }
@@ -556,7 +556,7 @@ namespace Branebex.Common.Office
             }
             MemoryStream ms = new MemoryStream();
             workbook.Write(ms);
-            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, ms.GetBuffer().Length);
+            HttpHelper.Current.Response.Body.Write(ms.GetBuffer(), 0, (int)ms.Length);
             HttpHelper.Current.Response.Body.Flush();
             HttpHelper.Current.Response.Body.Close();
         }
@@ -587,6 +587,19 @@ namespace Branebex.Common.Office
             font1.IsBold = true;
             style1.SetFont(font1);
 
+            // The caller's styles belong to another workbook, so each is copied into this one once.
+            var ownStyles = new Dictionary<ICellStyle, ICellStyle>();
+            ICellStyle OwnStyle(ICellStyle style)
+            {
+                if (!ownStyles.TryGetValue(style, out ICellStyle own))
+                {
+                    own = workbook.CreateCellStyle();
+                    own.CloneStyleFrom(style);
+                    ownStyles[style] = own;
+                }
+                return own;
+            }
+
             if (dtSource.Columns.Count > 0)
             {
                 IRow row = sheet.CreateRow(0);
@@ -599,7 +612,7 @@ namespace Branebex.Common.Office
                         var cellStyle = cellStyleList.FirstOrDefault(w => w.RowIndex == 0 && w.ColIndex == i);
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = cellStyle.cellStyle;
+                            cell.CellStyle = OwnStyle(cellStyle.cellStyle);
                         }
                         else
                         {
@@ -647,7 +660,7 @@ namespace Branebex.Common.Office
                             var cellStyle = cellStyleList.FirstOrDefault(w => w.RowIndex == i && w.ColIndex == j);
                             if (cellStyle != null)
                             {
-                                cell.CellStyle = cellStyle.cellStyle;
+                                cell.CellStyle = OwnStyle(cellStyle.cellStyle);
                             }
                         }
                     }
@@ -678,12 +691,11 @@ namespace Branebex.Common.Office
             DataTable dtResult = new DataTable();
             HSSFWorkbook workbook = new HSSFWorkbook(System.IO.File.Open(FilePath, System.IO.FileMode.Open));
             var sheet = workbook.GetSheetAt(0);
-            int numOfRows = sheet.PhysicalNumberOfRows;
-            // Column count comes from the physical cells of row 0. Row count is the number of
-            // physical rows, so blank rows in the middle make later rows fall outside the loop.
+            int numOfRows = sheet.LastRowNum + 1;
+            // Column count comes from the physical cells of row 0. Rows run to the last one, so a
+            // blank row in the middle comes through as an empty row.
             int numOfCells = sheet.GetRow(0).PhysicalNumberOfCells;
-            // Any error, such as a null row or cell, ends reading. The rows read so far are
-            // returned with no signal of failure.
+            // Any error ends reading and reaches the caller.
             try
             {
                 for (int i = 0; i < numOfCells; i++)
@@ -693,16 +705,16 @@ namespace Branebex.Common.Office
                     DataRow dr = dtResult.NewRow();
                     for (int k = 0; k < numOfCells; k++)
                     {
-                        // The cell object itself is assigned. Cells missing in a row give null,
-                        // which the DataRow rejects, and that ends reading through the catch.
-                        dr[k] = sheet.GetRow(j).GetCell(k);
+                        // The cell object itself is assigned. A missing cell or row gives null,
+                        // which the DataRow stores as DBNull.
+                        dr[k] = sheet.GetRow(j)?.GetCell(k);
                     }
                     dtResult.Rows.Add(dr);
                 }
             }
             catch
             {
-
+                throw;
             }
             sheet = null;
             workbook = null;
@@ -723,15 +735,15 @@ namespace Branebex.Common.Office
             DataTable dtResult = new DataTable();
             HSSFWorkbook workbook = new HSSFWorkbook(System.IO.File.Open(FilePath, System.IO.FileMode.Open));
             var sheet = workbook.GetSheetAt(0);
-            int numOfRows = sheet.PhysicalNumberOfRows;
-            // Row 0 supplies the column names, so its cells must be text and distinct. A duplicate
-            // name throws inside the try and yields an empty or partial table.
+            int numOfRows = sheet.LastRowNum + 1;
+            // Row 0 supplies the column names, taken as the cells' text; a blank one gets a default
+            // name. A duplicate name throws and reaches the caller.
             int numOfCells = sheet.GetRow(0).PhysicalNumberOfCells;
             try
             {
                 for (int i = 0; i < numOfCells; i++)
                 {
-                    DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i).StringCellValue);
+                    DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i)?.ToString());
                     dtResult.Columns.Add(dc);
                 }
                 // Data starts at sheet row 1, so header text never appears as data.
@@ -740,14 +752,14 @@ namespace Branebex.Common.Office
                     DataRow dr = dtResult.NewRow();
                     for (int k = 0; k < numOfCells; k++)
                     {
-                        dr[k] = sheet.GetRow(j).GetCell(k);
+                        dr[k] = sheet.GetRow(j)?.GetCell(k);
                     }
                     dtResult.Rows.Add(dr);
                 }
             }
             catch
             {
-
+                throw;
             }
             sheet = null;
             workbook = null;
@@ -767,21 +779,20 @@ namespace Branebex.Common.Office
         {
             DataSet ds = new DataSet();
             HSSFWorkbook workbook = new HSSFWorkbook(System.IO.File.Open(FilePath, System.IO.FileMode.Open));
-            // One DataTable per sheet, named after the sheet. Each sheet's failure is swallowed
-            // separately, so one bad sheet leaves the others intact.
+            // One DataTable per sheet, named after the sheet. A sheet that fails to read fails the
+            // whole import.
             for (int sheetnum = 0; sheetnum < workbook.NumberOfSheets; sheetnum++)
             {
                 var sheet = workbook.GetSheetAt(sheetnum);
                 DataTable dtResult = new DataTable(sheet.SheetName);
-                int numOfRows = sheet.PhysicalNumberOfRows;
-                // Row 0 must exist on every sheet. This line is outside the try, so an empty sheet
-                // throws out of the whole method.
-                int numOfCells = sheet.GetRow(0).PhysicalNumberOfCells;
+                int numOfRows = sheet.LastRowNum + 1;
+                // An empty sheet gives an empty table.
+                int numOfCells = sheet.GetRow(0)?.PhysicalNumberOfCells ?? 0;
                 try
                 {
                     for (int i = 0; i < numOfCells; i++)
                     {
-                        DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i).StringCellValue);
+                        DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i)?.ToString());
                         dtResult.Columns.Add(dc);
                     }
                     for (int j = 1; j < numOfRows; j++)
@@ -790,14 +801,14 @@ namespace Branebex.Common.Office
                         DataRow dr = dtResult.NewRow();
                         for (int k = 0; k < numOfCells; k++)
                         {
-                            dr[k] = row.GetCell(k);
+                            dr[k] = row?.GetCell(k);
                         }
                         dtResult.Rows.Add(dr);
                     }
                 }
                 catch
                 {
-
+                    throw;
                 }
                 sheet = null;
                 ds.Tables.Add(dtResult);
@@ -897,10 +908,9 @@ namespace Branebex.Common.Office
                             // than the template area.
                             if (col > item.EndColumn) break;
                             string value = snValues[snCol];
-                            // Cells[col] is the position in the row's cell list. It equals the
-                            // column number only when the row has cells from column 0 with no
-                            // gaps.
-                            ICell cell = excelRow.Cells[col];
+                            // The cell is taken by its column number, and created where the
+                            // template row has none.
+                            ICell cell = excelRow.GetCell(col) ?? excelRow.CreateCell(col);
                             cell.SetCellValue(value);
                         }
                     }
@@ -961,7 +971,7 @@ namespace Branebex.Common.Office
                         int col = item.StartColumn + snCol;
                         if (col > item.EndColumn) break;
                         string value = snValues[snCol];
-                        ICell cell = excelRow.Cells[col];
+                        ICell cell = excelRow.GetCell(col) ?? excelRow.CreateCell(col);
                         cell.SetCellValue(value);
                     }
                 }
@@ -1000,9 +1010,8 @@ namespace Branebex.Common.Office
             }
             catch (Exception e)
             {
-                // On failure, the exception text is returned in place of a path. Callers have to
-                // tell the two apart.
-                return e.ToString();
+                // A failure reaches the caller; no path is returned.
+                throw;
             }
         }
         /// <summary>
@@ -1690,26 +1699,31 @@ namespace Branebex.Common.Office
                     // The double is converted through its text. 12 converts to 12, but 12.5
                     // throws. A text cell throws as well, and the caller records that as a row
                     // error.
-                    resultValue = (int)Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
+                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
                     break;
                 case "nullable`1":
                 case "float":
-                    // For nullable targets, the conversion uses the underlying type, again from
-                    // the numeric value's text.
-                    resultValue = (decimal?)Convert.ChangeType(sourceCell.NumericCellValue.ToString(), Nullable.GetUnderlyingType(distanceType) ?? distanceType);
+                    // A nullable target is read as its underlying type.
+                    resultValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(distanceType), sourceCell);
                     break;
                 case "single":
                     resultValue = (float)Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
+                    break;
+                case "decimal":
+                case "double":
+                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue, distanceType);
+                    break;
+                case "boolean":
+                    resultValue = sourceCell.BooleanCellValue;
                     break;
                 case "datetime":
                     // The cell must be numeric, or date-formatted numeric, for a date to be read.
                     resultValue = sourceCell.DateCellValue;
                     break;
                 case "guid":
-                    resultValue = (Guid)Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
+                    resultValue = Guid.Parse(value.ToString());
                     break;
-                // Unlisted types such as long, decimal or bool stay at their default value without
-                // any error.
+                // Unlisted types such as long stay at their default value without any error.
                 default:
                     break;
             }
@@ -1789,7 +1803,7 @@ namespace Branebex.Common.Office
                         object valueOj = null;
                         System.Reflection.PropertyInfo property = null;
                         // Dotted keys read one level deep, as on import. A null parent value
-                        // reaches GetValue as the target object.
+                        // leaves the cell empty.
                         if (headerList[i].IndexOf(".") >= 0)
                         {
                             var splitSV = headerList[i].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
@@ -1800,7 +1814,7 @@ namespace Branebex.Common.Office
                             {
                                 var pValue = enItem.GetType().GetProperty(pstr).GetValue(enItem, null);
                                 property = pObject.PropertyType.GetProperty(vStr);
-                                if (property != null)
+                                if (property != null && pValue != null)
                                 {
                                     valueOj = property.GetValue(pValue, null);
                                 }

@@ -200,7 +200,7 @@ namespace Branebex.Common.Utility
             using (MemoryStream ms = new MemoryStream())
             {
                 xssfworkbook.Write(ms);
-                HttpContext.Current.Response.BinaryWrite(ms.GetBuffer());
+                HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 // Response.End stops the request by throwing ThreadAbortException. Nothing after
                 // this call runs, and callers' code after Export does not run either.
                 HttpContext.Current.Response.End();
@@ -362,7 +362,7 @@ namespace Branebex.Common.Utility
             using (MemoryStream ms = new MemoryStream())
             {
                 xssfworkbook.Write(ms);
-                HttpContext.Current.Response.BinaryWrite(ms.GetBuffer());
+                HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 HttpContext.Current.Response.End();
             }
         }
@@ -467,7 +467,7 @@ namespace Branebex.Common.Utility
             using (MemoryStream ms = new MemoryStream())
             {
                 xssfworkbook.Write(ms);
-                HttpContext.Current.Response.BinaryWrite(ms.GetBuffer());
+                HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 HttpContext.Current.Response.End();
             }
 
@@ -580,12 +580,11 @@ namespace Branebex.Common.Utility
             HSSFWorkbook xssfworkbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
 
             ISheet sheet = xssfworkbook.GetSheetAt(0); //默认第一个excel sheet
-            int numberOfRow = sheet.PhysicalNumberOfRows; //excel 行数 
+            int numberOfRow = sheet.LastRowNum + 1; //excel 行数 
             // The column count comes from the physical cells of row 0. Data further right than row
-            // 0 reaches is not read, and rows are counted physically, so gaps shift the count.
+            // 0 reaches is not read; rows run to the last one, and a gap row comes through empty.
             int numberOfCell = sheet.GetRow(0).PhysicalNumberOfCells;//excel 列数 
-            // Any failure inside the loop is swallowed, and the table built so far is returned,
-            // possibly partial or empty.
+            // Any failure inside the loop reaches the caller.
             try
             {
                 for (int i = 0; i < numberOfCell; i++)
@@ -599,9 +598,9 @@ namespace Branebex.Common.Utility
                     DataRow dataRow = dtSource.NewRow();
                     for (int k = 0; k < numberOfCell; k++)
                     {
-                        // A missing cell stores DBNull. Otherwise the cell object is assigned to a
-                        // string column, which holds its text form.
-                        dataRow[k] = sheet.GetRow(j).GetCell(k);
+                        // A missing cell or row stores DBNull. Otherwise the cell object is assigned
+                        // to a string column, which holds its text form.
+                        dataRow[k] = sheet.GetRow(j)?.GetCell(k);
                     }
                     dtSource.Rows.Add(dataRow);
                 }
@@ -609,6 +608,7 @@ namespace Branebex.Common.Utility
             }
             catch (Exception)
             {
+                throw;
             }
             sheet = null;
             xssfworkbook = null;
@@ -627,14 +627,14 @@ namespace Branebex.Common.Utility
             HSSFWorkbook xssfworkbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
 
             ISheet sheet = xssfworkbook.GetSheetAt(0); //默认第一个excel sheet
-            int numberOfRow = sheet.PhysicalNumberOfRows; //excel 行数 
+            int numberOfRow = sheet.LastRowNum + 1; //excel 行数 
             int numberOfCell = sheet.GetRow(0).PhysicalNumberOfCells;//excel 列数 
             try
             {
                 for (int i = 0; i < numberOfCell; i++)
                 {
-                    //设置datatable列
-                    DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i).StringCellValue);
+                    //设置datatable列；列名取单元格文本，空白的列名由 DataTable 命名
+                    DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(i)?.ToString());
                     dtSource.Columns.Add(dc);
                 }
 
@@ -644,13 +644,15 @@ namespace Branebex.Common.Utility
                     DataRow dataRow = dtSource.NewRow();
                     for (int k = 0; k < numberOfCell; k++)
                     {
-                        dataRow[k] = sheet.GetRow(j).GetCell(k);
+                        dataRow[k] = sheet.GetRow(j)?.GetCell(k);
                     }
                     dtSource.Rows.Add(dataRow);
                 }
             }
             catch (Exception e)
-            { }
+            {
+                throw;
+            }
             sheet = null;
             xssfworkbook = null;
             return dtSource;
@@ -672,13 +674,13 @@ namespace Branebex.Common.Utility
                 // Each sheet becomes a table named after the sheet, in workbook order, and each
                 // sheet's header is taken from its own row 0.
                 DataTable dtSource = new DataTable(sheet.SheetName);
-                int numberOfRow = sheet.PhysicalNumberOfRows; //excel 行数
-                int numberOfCell = sheet.GetRow(0).PhysicalNumberOfCells;//excel 列数 
+                int numberOfRow = sheet.LastRowNum + 1; //excel 行数
+                int numberOfCell = sheet.GetRow(0)?.PhysicalNumberOfCells ?? 0;//excel 列数，空表为 0 
                 try
                 {
                     for (int j = 0; j < numberOfCell; j++)
                     {
-                        DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(j).StringCellValue);
+                        DataColumn dc = new DataColumn(sheet.GetRow(0).GetCell(j)?.ToString());
                         dtSource.Columns.Add(dc);
                     }
 
@@ -688,13 +690,15 @@ namespace Branebex.Common.Utility
                         DataRow dataRow = dtSource.NewRow();
                         for (int k = 0; k < numberOfCell; k++)
                         {
-                            dataRow[k] = row.GetCell(k);
+                            dataRow[k] = row?.GetCell(k);
                         }
                         dtSource.Rows.Add(dataRow);
                     }
                 }
                 catch (Exception e)
-                { }
+                {
+                    throw;
+                }
                 sheet = null;
                 ds.Tables.Add(dtSource);
             }
@@ -762,9 +766,8 @@ namespace Branebex.Common.Utility
             }
             catch (Exception e)
             {
-                // On failure the exception text is returned in place of a path. Callers must tell
-                // the two apart, for example by checking that the file exists.
-                return e.ToString();
+                // A failure reaches the caller; no path is returned.
+                throw;
             }
 
         }
@@ -1501,8 +1504,8 @@ namespace Branebex.Common.Utility
             }
 
             // The switch uses the CLR short type name in lower case, for example "int32", "string"
-            // or "nullable`1". Types with no case here, such as decimal, double or bool, keep the
-            // default value chosen above.
+            // or "nullable`1". Types with no case here, such as long, keep the default value chosen
+            // above.
             string typeName = distanceType.Name;
             switch (typeName.ToLower())
             {
@@ -1541,19 +1544,27 @@ namespace Branebex.Common.Utility
                         propertyValue = (decimal?)Convert.ChangeType(newValue.ToString(), Nullable.GetUnderlyingType(distanceType) ?? distanceType);
                         break;
                     }
-                // Every Nullable<> target lands here. The converted value is unboxed as decimal?,
-                // so only a nullable decimal property receives a value. Any other nullable type
-                // raises and is reported as a conversion error.
+                // Every Nullable<> target lands here and is read as its underlying type.
                 case "nullable`1":
                     {
-                        double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (decimal?)Convert.ChangeType(newValue.ToString(), Nullable.GetUnderlyingType(distanceType) ?? distanceType);
+                        propertyValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(distanceType), sourceCell);
                         break;
                     }
                 case "single":
                     {
                         double newValue = sourceCell.NumericCellValue;
                         propertyValue = (float)Convert.ChangeType(newValue.ToString(), distanceType);
+                        break;
+                    }
+                case "decimal":
+                case "double":
+                    {
+                        propertyValue = Convert.ChangeType(sourceCell.NumericCellValue, distanceType);
+                        break;
+                    }
+                case "boolean":
+                    {
+                        propertyValue = sourceCell.BooleanCellValue;
                         break;
                     }
                 case "datetime":
@@ -1565,8 +1576,7 @@ namespace Branebex.Common.Utility
                     }
                 case "guid":
                     {
-                        double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (Guid)Convert.ChangeType(newValue.ToString(), distanceType);
+                        propertyValue = Guid.Parse(obj.ToString());
                         break;
                     }
             }
@@ -1656,8 +1666,8 @@ namespace Branebex.Common.Utility
                         object propertyValueObj = null;
                         PropertyInfo exitProperty = null;
 
-                        // Same one-level "Parent.Child" rule as on import. A null parent makes
-                        // GetValue throw, and that reaches the caller.
+                        // Same one-level "Parent.Child" rule as on import. A null parent leaves
+                        // the cell empty.
                         if (head[i].IndexOf(".") >= 0)
                         {
                             var parentProperty = head[i].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
@@ -1668,7 +1678,7 @@ namespace Branebex.Common.Utility
                             {
                                 var parentProertyVal = item.GetType().GetProperty(parentPropertyName).GetValue(item, null);
                                 exitProperty = parentExitProperty.PropertyType.GetProperty(childPropertyName);
-                                if (exitProperty != null)
+                                if (exitProperty != null && parentProertyVal != null)
                                 {
                                     propertyValueObj = exitProperty.GetValue(parentProertyVal, null);
                                 }

@@ -240,8 +240,11 @@ namespace Branebex.Common.Tests
             Assert.Equal("数量", sheet.GetRow(0).GetCell(1).StringCellValue);
             Assert.Equal("pear", sheet.GetRow(2).GetCell(0).StringCellValue);
 
-            sheet = new HSSFWorkbook(OfficeExcel.TableToExcelSteams(Fruit()).Result).GetSheetAt(0);
+            var turned = new HSSFWorkbook().CreateCellStyle();
+            turned.Rotation = 30;
+            sheet = new HSSFWorkbook(OfficeExcel.TableToExcelSteams(Fruit(), new List<Office.NpoiCellStyle> { new Office.NpoiCellStyle(1, 0, turned) }).Result).GetSheetAt(0);
             Assert.Equal("Count", sheet.GetRow(0).GetCell(1).StringCellValue);
+            Assert.Equal(30, sheet.GetRow(0).GetCell(1).CellStyle.Rotation);
             Assert.Equal(1.5, sheet.GetRow(2).GetCell(1).NumericCellValue);
 
             foreach (var template in new IWorkbook[] { new XSSFWorkbook(), new HSSFWorkbook() })
@@ -273,6 +276,15 @@ namespace Branebex.Common.Tests
                 Assert.Equal(new[] { "b", "2", "" }, sheet.GetRow(3).Cells.Select(c => c.StringCellValue));
                 Assert.Equal("end", sheet.GetRow(4).GetCell(0).StringCellValue);
             }
+
+            var gapTemplate = new HSSFWorkbook();
+            gapTemplate.CreateSheet("Sheet1").CreateRow(0).CreateCell(1).SetCellValue("-");
+            var gapBytes = new MemoryStream();
+            gapTemplate.Write(gapBytes);
+            var gap = excel.ExportToTemplate(new MemoryStream(gapBytes.ToArray()), new List<Office.CellItem>(),
+                new List<Office.ListItem> { new Office.ListItem { StartRow = 0, StartColumn = 1, EndColumn = 2, Values = new[] { new[] { "x", "y" } } } });
+            var gapRow = WorkbookFactory.Create(new MemoryStream(gap.ToArray())).GetSheetAt(0).GetRow(0);
+            Assert.Equal(new[] { "x", "y" }, new[] { gapRow.GetCell(1).StringCellValue, gapRow.GetCell(2).StringCellValue });
         }
 
         [Fact]
@@ -282,6 +294,16 @@ namespace Branebex.Common.Tests
             var created = excel.CreateFile(new[] { "A", "B" });
             Assert.StartsWith(Path.Combine(site.ContentRoot, "wwwroot", "temp"), created);
             Assert.Equal("B", new HSSFWorkbook(File.OpenRead(created)).GetSheetAt(0).GetRow(0).GetCell(1).StringCellValue);
+            var temp = Path.Combine(site.ContentRoot, "wwwroot", "temp");
+            Directory.Move(temp, temp + "-away");
+            try
+            {
+                Assert.ThrowsAny<IOException>(() => excel.CreateFile(new[] { "A" }));
+            }
+            finally
+            {
+                Directory.Move(temp + "-away", temp);
+            }
 
             var book = OfficeExcel.Create(new[] { "old" });
             book.SetValue(Fruit(), book.CreateStyle(), book.CreateStyle());
@@ -301,7 +323,7 @@ namespace Branebex.Common.Tests
             Assert.Equal("1.5", excel.ImpotColumns(file).Rows[1]["Count"]);
             Assert.Equal("Fruit", excel.ImpotAllExcel(file).Tables[0].TableName);
 
-            var url = OfficeExcel.EntityListToExcel2003(new Dictionary<string, string> { { "Name", "名称" }, { "Price", "价格" } },
+            var url = OfficeExcel.EntityListToExcel2003(new Dictionary<string, string> { { "Name", "名称" }, { "Price", "价格" }, { "Parent.Name", "上级" } },
                 new List<Product> { new Product { Name = "tea", Price = 2.5m } }, "products", "ignored");
             Assert.StartsWith("~/temp/" + DateTime.Now.ToString("yyyy-MM-dd") + "/", url);
             var list = OfficeExcel.ExcelToEntityList<Product>(new Dictionary<string, string> { { "Name", "名称" } }, url.MapPath(), out StringBuilder errors, out List<Product> errList);
@@ -313,6 +335,7 @@ namespace Branebex.Common.Tests
         {
             public string Name { get; set; }
             public decimal? Price { get; set; }
+            public Product Parent { get; set; }
         }
 
         private static string Png(int width, int height, bool noise)

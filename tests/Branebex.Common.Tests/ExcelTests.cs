@@ -38,6 +38,72 @@ namespace Branebex.Common.Tests
             public Guid Id { get; set; }
         }
 
+        public class Stock
+        {
+            public short Lot { get; set; }
+            public int? Qty { get; set; }
+            public DateTime? Due { get; set; }
+            public decimal Cost { get; set; }
+            public double Weight { get; set; }
+            public bool Fresh { get; set; }
+            public Guid Id { get; set; }
+        }
+
+        [Fact]
+        public void BothHelpersConvertCellsToEveryPropertyType()
+        {
+            var workbook = new HSSFWorkbook();
+            var names = new[] { "批", "数", "期", "价", "重", "鲜", "号" };
+            var header = workbook.CreateSheet("s").CreateRow(0);
+            for (int i = 0; i < names.Length; i++) header.CreateCell(i).SetCellValue(names[i]);
+            var row = workbook.GetSheetAt(0).CreateRow(1);
+            row.CreateCell(0).SetCellValue(7);
+            row.CreateCell(1).SetCellValue(4);
+            row.CreateCell(2).SetCellValue(new DateTime(2024, 6, 1));
+            row.CreateCell(3).SetCellValue(1.25);
+            row.CreateCell(4).SetCellValue(0.5);
+            row.CreateCell(5).SetCellValue(true);
+            var id = Guid.NewGuid();
+            row.CreateCell(6).SetCellValue(id.ToString());
+            var file = Path.Combine(folder, "stock.xls");
+            using (var stream = File.Create(file)) workbook.Write(stream);
+            var heads = new[] { "Lot", "Qty", "Due", "Cost", "Weight", "Fresh", "Id" }.Select((p, i) => new { p, i }).ToDictionary(x => x.p, x => names[x.i]);
+
+            var utility = NpoiExcelHelper.ExcelToEntityList<Stock>(heads, file, out StringBuilder errors, out List<Stock> errList);
+            Assert.Equal("", errors.ToString());
+            var office = Office.NpoiExcelHelper.ExcelToEntityList<Stock>(heads, file, out StringBuilder officeErrors, out errList);
+            Assert.Equal("", officeErrors.ToString());
+            foreach (var stock in new[] { utility.Single(), office.Single() })
+            {
+                Assert.Equal(new object[] { (short)7, 4, new DateTime(2024, 6, 1), 1.25m, 0.5, true, id }, new object[] { stock.Lot, stock.Qty, stock.Due, stock.Cost, stock.Weight, stock.Fresh, stock.Id });
+            }
+        }
+
+        [Fact]
+        public void ImportsReadPastGapRowsAndNonTextHeaders()
+        {
+            var workbook = new HSSFWorkbook();
+            var sheet = workbook.CreateSheet("s");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("Name");
+            sheet.GetRow(0).CreateCell(1).SetCellValue(2024);
+            sheet.CreateRow(1).CreateCell(0).SetCellValue("a");
+            sheet.CreateRow(3).CreateCell(0).SetCellValue("c");
+            workbook.CreateSheet("empty");
+            var file = Path.Combine(folder, "gap.xls");
+            using (var stream = File.Create(file)) workbook.Write(stream);
+
+            foreach (var helper in new dynamic[] { new NpoiExcelHelper(), new Office.NpoiExcelHelper() })
+            {
+                Assert.Equal("c", ((DataTable)helper.Import(file)).Rows[3][0]);
+                DataTable named = helper.ImpotColumns(file);
+                Assert.Equal("2024", named.Columns[1].ColumnName);
+                Assert.Equal("c", named.Rows[2]["Name"]);
+                DataSet all = helper.ImpotAllExcel(file);
+                Assert.Equal("c", all.Tables[0].Rows[2]["Name"]);
+                Assert.Empty(all.Tables[1].Rows);
+            }
+        }
+
         private static DataTable Table(string name = "T")
         {
             var table = new DataTable(name);

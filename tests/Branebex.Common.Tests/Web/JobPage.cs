@@ -215,7 +215,7 @@ namespace Branebex.Common.Tests.Web
                     book.MergeColumn(1, 1, 0, 1);
                     book.DrawBorder(0, 1, 0, 1);
                     book.Save();
-                    var url = NpoiExcelHelper.EntityListToExcel2003(new Dictionary<string, string> { { "Name", "姓名" }, { "Count", "数量" } },
+                    var url = NpoiExcelHelper.EntityListToExcel2003(new Dictionary<string, string> { { "Name", "姓名" }, { "Count", "数量" }, { "Hidden.Length", "长度" } },
                         new List<Person> { new Person { Name = "Ann", Count = 3 } }, "list", "ignored");
                     Answer(created + "|" + book.Path + "|" + url + "|" + Server.MapPath(url));
                     break;
