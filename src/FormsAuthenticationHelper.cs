@@ -50,9 +50,11 @@ namespace Branebex.Common
             if (cookie == null)
             {
                 string rurl = httpContext.Request.Path.ToLower();
+                // An open entry is a path prefix, from the site root or from the application root.
+                string appUrl = httpContext.Request.AppRelativeCurrentExecutionFilePath.TrimStart('~').ToLower();
                 //默认登陆URL可以不认证
                 l_unvalidateUrl = l_unvalidateUrl.Concat(new[] { FormsAuthentication.LoginUrl.TrimStart(new char[] { '~' }) }).ToList();
-                if (l_unvalidateUrl.Where(w => rurl.StartsWith(w.ToLower())).Count() == 0)
+                if (l_unvalidateUrl.Where(w => rurl.StartsWith(w.ToLower()) || appUrl.StartsWith(w.ToLower())).Count() == 0)
                 {
                     httpContext.Response.Redirect(FormsAuthentication.LoginUrl + "?targetUrl=" + httpContext.Server.UrlEncode(httpContext.Request.Url.AbsoluteUri));
                 }
