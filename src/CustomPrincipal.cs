@@ -30,14 +30,14 @@ namespace Branebex.Common
         {
             iIdentity = id;
 
-            var dd = data.Split(new char[] { '|' });
-            _logingID = (string)dd[0];
-            _UserName = (string)dd[1];
-            _OU_ID = string.IsNullOrEmpty(dd[2]) ? null : (Guid?)Guid.Parse(dd[2]);
-            _OU_Name = (string)dd[3];
-            _UserID = string.IsNullOrEmpty(dd[4]) ? null : (Guid?)Guid.Parse(dd[4]);
-            CurrentRoleName = dd[5];
-            CurrentRoleID = string.IsNullOrEmpty(dd[6]) ? null : (Guid?)Guid.Parse(dd[6]);
+            var fields = data.Split(new char[] { '|' });
+            _logingID = fields[0];
+            _UserName = fields[1];
+            _OU_ID = string.IsNullOrEmpty(fields[2]) ? null : (Guid?)Guid.Parse(fields[2]);
+            _OU_Name = fields[3];
+            _UserID = string.IsNullOrEmpty(fields[4]) ? null : (Guid?)Guid.Parse(fields[4]);
+            CurrentRoleName = fields[5];
+            CurrentRoleID = string.IsNullOrEmpty(fields[6]) ? null : (Guid?)Guid.Parse(fields[6]);
         }
 
         public Guid? UserID
@@ -90,9 +90,9 @@ namespace Branebex.Common
             get { return iIdentity; }
         }
 
-        public bool IsInRole(string UserName)
+        public bool IsInRole(string role)
         {
-            if (!string.IsNullOrEmpty(UserName) && UserName == CurrentRoleName)
+            if (!string.IsNullOrEmpty(role) && role == CurrentRoleName)
                 return true;
             return false;
         }

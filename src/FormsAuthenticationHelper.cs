@@ -17,7 +17,7 @@ namespace Branebex.Common
         /// <returns>写入cookie成功返回true</returns>
         public bool loginFormsAuthentication(HttpContextBase httpContext, string cookieName, List<string> luserData)
         {
-            bool INret = false;
+            bool ret = false;
             try
             {
                 FormsAuthenticationTicket ticket =
@@ -27,21 +27,21 @@ namespace Branebex.Common
                            DateTime.Now.Add(FormsAuthentication.Timeout),
                            false,
                            string.Join("|", luserData));
-                string str1 = FormsAuthentication.Encrypt(ticket);
-                HttpCookie cookie1 = new HttpCookie(cookieName, str1);
-                cookie1.Domain = FormsAuthentication.CookieDomain;
-                cookie1.Secure = FormsAuthentication.RequireSSL;
-                cookie1.HttpOnly = true;
-                cookie1.Path = FormsAuthentication.FormsCookiePath;
-                cookie1.Expires = ticket.Expiration;
-                httpContext.Response.Cookies.Add(cookie1);
-                INret = true;
+                string encryptedTicket = FormsAuthentication.Encrypt(ticket);
+                HttpCookie cookie = new HttpCookie(cookieName, encryptedTicket);
+                cookie.Domain = FormsAuthentication.CookieDomain;
+                cookie.Secure = FormsAuthentication.RequireSSL;
+                cookie.HttpOnly = true;
+                cookie.Path = FormsAuthentication.FormsCookiePath;
+                cookie.Expires = ticket.Expiration;
+                httpContext.Response.Cookies.Add(cookie);
+                ret = true;
             }
             catch (Exception)
             {
-                INret = false;
+                ret = false;
             }
-            return INret;
+            return ret;
         }
 
         public void AuthenticateRequest(HttpContext httpContext, string cookieName, List<string> l_unvalidateUrl)
@@ -78,8 +78,8 @@ namespace Branebex.Common
 
                 var data = ticket.UserData;
                 FormsIdentity id = new FormsIdentity(ticket);
-                var iprincial = CustomPrincipalFactory.Create(id, data);
-                httpContext.User = iprincial;
+                var principal = CustomPrincipalFactory.Create(id, data);
+                httpContext.User = principal;
             }
         }
 
@@ -127,8 +127,8 @@ namespace Branebex.Common
             }
             var data = ft.UserData;
             FormsIdentity id = new FormsIdentity(ft);
-            var iprincial = CustomPrincipalFactory.Create(id, data);
-            return iprincial;
+            var principal = CustomPrincipalFactory.Create(id, data);
+            return principal;
         }
     }
 }

@@ -80,17 +80,14 @@ namespace Branebex.Common
         /// </summary>
         public static VerifyCode GetCode(int length = 5)
         {
-            string vcode = "";
-            string fileName = "";
-
             //生成随机数
-            vcode = CreateRandomNum(length);
+            string vcode = CreateRandomNum(length);
 
             byte[] b = CreateValidateGraphic(vcode);
-            fileName = Convert.ToBase64String(b);
+            string codeBase64 = Convert.ToBase64String(b);
 
 
-            return new VerifyCode { Code = Utility.StringEx.MD5(vcode), CodeBase64 = fileName };
+            return new VerifyCode { Code = Utility.StringEx.MD5(vcode), CodeBase64 = codeBase64 };
         }
     }
     /// <summary>

@@ -28,11 +28,11 @@ namespace Branebex.Common.Encoder.DES
                 using var dCSP = new DESCryptoServiceProvider();
                 dCSP.Mode = CipherMode.ECB;
                 dCSP.Padding = PaddingMode.PKCS7;
-                using MemoryStream mStram = new MemoryStream();
-                using CryptoStream cStram = new CryptoStream(mStram, dCSP.CreateDecryptor(key, iv), CryptoStreamMode.Write);
-                cStram.Write(inputBytes, 0, inputBytes.Length);
-                cStram.FlushFinalBlock();
-                return Encoding.UTF8.GetString(mStram.ToArray());
+                using MemoryStream mStream = new MemoryStream();
+                using CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(key, iv), CryptoStreamMode.Write);
+                cStream.Write(inputBytes, 0, inputBytes.Length);
+                cStream.FlushFinalBlock();
+                return Encoding.UTF8.GetString(mStream.ToArray());
             }
             catch
             {
@@ -42,9 +42,8 @@ namespace Branebex.Common.Encoder.DES
 
         public string DeDesToken(DesModel desModel)
         {
-            byte[] KEY_64 = new byte[8];
             string FORMAT = "MMmmHHss";
-            KEY_64 = System.Text.Encoding.UTF8.GetBytes("00000000");
+            byte[] KEY_64 = System.Text.Encoding.UTF8.GetBytes("00000000");
             byte[] IV = System.Text.Encoding.UTF8.GetBytes(desModel.tm.ToString(FORMAT));//IV初始化向量
 
             return Decrypt(desModel.token, IV, KEY_64);
