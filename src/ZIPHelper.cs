@@ -135,8 +135,7 @@ namespace Branebex.Common
             catch (Exception e)
             {
                 LogHelper.WriteLog(LogType.ServiceLog, "Error：" + e.Message);
-                Exception exx = new Exception("解压缩出错！" + e.Message);
-                throw exx;
+                throw new Exception("解压缩出错！" + e.Message);
             }
 
 
@@ -166,13 +165,13 @@ namespace Branebex.Common
                 {
                     SevenZipCompressor.SetLibraryPath(HttpContext.Current.Server.MapPath("~/bin/x64/") + "7z.dll");
                 }
-                var tmp = new SevenZipExtractor(stream);
-                EnsureEntriesInFolder(tmp, outPutPath);
-                tmp.ExtractArchive(outPutPath);
-                var firstFile = tmp.ArchiveFileData.First(entry => !entry.IsDirectory);
+                var extractor = new SevenZipExtractor(stream);
+                EnsureEntriesInFolder(extractor, outPutPath);
+                extractor.ExtractArchive(outPutPath);
+                var firstFile = extractor.ArchiveFileData.First(entry => !entry.IsDirectory);
                 using (var stream2 = new FileStream(Path.Combine(outPutPath, firstFile.FileName), FileMode.Create, FileAccess.Write))
                 {
-                    tmp.ExtractFile(firstFile.Index, stream2);
+                    extractor.ExtractFile(firstFile.Index, stream2);
                 }
             }
 

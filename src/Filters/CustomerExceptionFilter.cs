@@ -24,7 +24,7 @@ namespace Branebex.Common.Filters
             var dbLogService = HttpHelper.GetService<IDbLog>();
             if (dbLogService != null)
             {
-                var flag = dbLogService.DbWrite(exception, context.HttpContext);
+                dbLogService.DbWrite(exception, context.HttpContext);
             }
             if (!(exception is UnauthorizedAccessException) && !(exception is JwtRereshTokenInvalidException))
             {
