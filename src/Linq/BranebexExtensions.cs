@@ -73,7 +73,7 @@ namespace Branebex.Common.Linq
             System.Data.DataSet ds = new System.Data.DataSet("root");
             ds.Tables.Add(dt);
             //取表结构
-            getTableColomns<T>(source, ref dt);
+            getTableColumns<T>(source, ref dt);
             //加载到数据集合中
             var ldata = source.AsQueryable().ToList();
             //创建数据行
@@ -102,7 +102,7 @@ namespace Branebex.Common.Linq
             if (ldata.Count > 0)
             {
                 //取表结构
-                getTableColomns(ldata[0],ref dt);
+                getTableColumns(ldata[0],ref dt);
                 //创建数据行
                 getTableRows(ldata,ref dt);
             }
@@ -125,7 +125,7 @@ namespace Branebex.Common.Linq
         /// Columns come from public instance properties: simple ones become columns, and complex
         /// ones contribute their own simple properties one level down.
         /// </summary>
-        private static void getTableColomns<T>(IEnumerable<T> source, ref System.Data.DataTable dt) where T : class
+        private static void getTableColumns<T>(IEnumerable<T> source, ref System.Data.DataTable dt) where T : class
         {
             Type elemntType = source.AsQueryable().ElementType;
             if (elemntType.IsClass || elemntType.IsInterface)
@@ -137,7 +137,7 @@ namespace Branebex.Common.Linq
                     // is also treated as a scalar.
                     if (pinfo.PropertyType.IsValueType || pinfo.PropertyType.Name.StartsWith("String")) //只处理值类型数据
                     {
-                        dt.Columns.Add(pinfo.Name, getOjectTypeOrDefault(pinfo));
+                        dt.Columns.Add(pinfo.Name, getObjectTypeOrDefault(pinfo));
                     }
                     else
                     {//执行二级解析 20130701
@@ -152,7 +152,7 @@ namespace Branebex.Common.Linq
                                 // name wins and a top-level property always keeps its own.
                                 if (!dt.Columns.Contains(pi.Name) && !properties.Any(p => p.Name == pi.Name))
                                 {
-                                    dt.Columns.Add(pi.Name, getOjectTypeOrDefault(pi));
+                                    dt.Columns.Add(pi.Name, getObjectTypeOrDefault(pi));
                                 }
 
                             }
@@ -163,7 +163,7 @@ namespace Branebex.Common.Linq
 
             }
         }
-        private static void getTableColomns(ExpandoObject obj,ref System.Data.DataTable dt)
+        private static void getTableColumns(ExpandoObject obj,ref System.Data.DataTable dt)
         {
             ICollection<string> lcollection = ((IDictionary<string,object>)obj).Keys;
             foreach (string key in lcollection)
@@ -175,7 +175,7 @@ namespace Branebex.Common.Linq
         /// Uses the runtime type of the first item, and reads the nested object's value to find its
         /// runtime type.
         /// </summary>
-        private static void getTableColomns<T>(T firstSource, ref System.Data.DataTable dt) where T : class
+        private static void getTableColumns<T>(T firstSource, ref System.Data.DataTable dt) where T : class
         {
             if (firstSource == null)
             {
@@ -189,7 +189,7 @@ namespace Branebex.Common.Linq
                 {
                     if (pinfo.PropertyType.IsValueType || pinfo.PropertyType.Name.StartsWith("String")) //只处理值类型数据
                     {
-                        dt.Columns.Add(pinfo.Name, getOjectTypeOrDefault(pinfo));
+                        dt.Columns.Add(pinfo.Name, getObjectTypeOrDefault(pinfo));
                     }
                     else //针对复合类型执行解析
                     {
@@ -203,7 +203,7 @@ namespace Branebex.Common.Linq
                             {
                                 if (!dt.Columns.Contains(cpi.Name) && !properties.Any(p => p.Name == cpi.Name))
                                 {
-                                    dt.Columns.Add(cpi.Name, getOjectTypeOrDefault(cpi));
+                                    dt.Columns.Add(cpi.Name, getObjectTypeOrDefault(cpi));
                                 }
                             }
                         }
@@ -216,7 +216,7 @@ namespace Branebex.Common.Linq
         /// For Nullable&lt;X&gt; the column type is X, read from the Value property, because a
         /// DataTable column cannot have a Nullable type.
         /// </summary>
-        private static Type getOjectTypeOrDefault(PropertyInfo pinfo)
+        private static Type getObjectTypeOrDefault(PropertyInfo pinfo)
         {
             if (!pinfo.PropertyType.Name.StartsWith("Nullable"))
             {
@@ -225,10 +225,8 @@ namespace Branebex.Common.Linq
             else
             {
                 var type =pinfo.PropertyType;
-                Type innerType = typeof(Nullable<>);
                 PropertyInfo property = type.GetProperty("Value");
-                innerType = property.PropertyType;
-                return innerType;
+                return property.PropertyType;
             }
         }
         /// <summary>
@@ -249,7 +247,7 @@ namespace Branebex.Common.Linq
                         if (pinfo.PropertyType.IsValueType || pinfo.PropertyType.Name.StartsWith("String")) //只处理值类型数据
                         {
                             // Properties that only a derived item has get no column, so they are skipped.
-                            if (dt.Columns.Contains(pinfo.Name)) dr[pinfo.Name] = getOjectValueOrDefault(item, pinfo);
+                            if (dt.Columns.Contains(pinfo.Name)) dr[pinfo.Name] = getObjectValueOrDefault(item, pinfo);
 
                         }
                         else //执行二级的解析
@@ -265,7 +263,7 @@ namespace Branebex.Common.Linq
                                 {
                                     // When nested names clash, a later nested property overwrites
                                     // the value in the same column; a top-level property keeps its own.
-                                    dr[cpi.Name] = getOjectValueOrDefault(childItem, cpi);
+                                    dr[cpi.Name] = getObjectValueOrDefault(childItem, cpi);
                                 }
                             }
 
@@ -296,10 +294,9 @@ namespace Branebex.Common.Linq
         /// Nullable values that have no value become DBNull, since DataRow does not accept null for
         /// a typed column.
         /// </summary>
-        private static object getOjectValueOrDefault(object oparent, PropertyInfo pinfo)
+        private static object getObjectValueOrDefault(object oparent, PropertyInfo pinfo)
         {
-            // This placeholder object is always replaced on both branches.
-            object o = new object();
+            object o;
             if (!pinfo.PropertyType.Name.StartsWith("Nullable"))
             {
                 o = pinfo.GetValue(oparent, null);

@@ -156,7 +156,6 @@ namespace Branebex.Common.Linq
             catch (Exception ex)
             {
                 result = false;
-                string tmp = ex.Message;
                 throw ex;
             }
 

@@ -23,8 +23,7 @@ namespace Branebex.Common.Linq
         /// <returns></returns>
         public static T JSONStringToClass<T>(this string JsonStr)
         {
-            T entity = serial.Deserialize<T>(JsonStr);
-            return entity;
+            return serial.Deserialize<T>(JsonStr);
         }
     }
     #endregion

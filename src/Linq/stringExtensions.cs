@@ -35,10 +35,10 @@ namespace Branebex.Common.Linq
             Type utype = targetType;
             // Nullable<X> is parsed as X.
             if (utype.Name.StartsWith("Nullable")) utype = targetType.GetGenericArguments()[0];
-            Type globalCalss = typeof(Utility.WebExtensions);
+            Type extensionsType = typeof(Utility.WebExtensions);
             // Delegates to a static generic ParseTo method found by name through reflection; it
             // throws if that method is missing or is overloaded.
-            MethodInfo pinfo = globalCalss.GetMethod("ParseTo", BindingFlags.Public | BindingFlags.Static);
+            MethodInfo pinfo = extensionsType.GetMethod("ParseTo", BindingFlags.Public | BindingFlags.Static);
             pinfo = pinfo.MakeGenericMethod(new Type[] { utype });
             return pinfo.Invoke(null, new object[] { text });
         }

@@ -42,7 +42,6 @@ namespace Branebex.Common.Linq.Entity
             // columns. Each such property becomes one equality term, ANDed together.
             Type keyType = typeof(TKeys);
             IList<TEntity> result = new List<TEntity>();
-            PropertyInfo[] queryPropertyInfos = typeof(TEntity).GetProperties();
 
             //驗證鍵值類型：複雜類型
             if ( keyType.IsValueType || keyType.Name.StartsWith("String") )
@@ -51,7 +50,6 @@ namespace Branebex.Common.Linq.Entity
             // A GUID with dashes removed gives 32 hex characters. Prefixed with "##SelectTemp" it
             // makes a global temp table name unlikely to collide with a concurrent call.
             string randomStr = Guid.NewGuid().ToString().Replace("-", "");
-            string str = randomStr.Substring(10, 4);
             string tempTableName = "##SelectTemp" + randomStr;
 
             //檢查DbContext是否已啟用連接管理器
@@ -65,7 +63,7 @@ namespace Branebex.Common.Linq.Entity
             }
             else
             {
-                DB = (SqlConnection)(object)queryable.GetConnection();
+                DB = (SqlConnection)queryable.GetConnection();
             }
             // Parameters of the LINQ query are collected before its SQL text is embedded, because
             // that text refers to them by name.
@@ -112,7 +110,7 @@ inner join " + tempTableName + " tmp on ";
                 SqlParameter prm = new SqlParameter();
                 prm.ParameterName = item.Name;
                 prm.Value = item.Value;
-                cmd.Parameters.Add(prm); ;
+                cmd.Parameters.Add(prm);
             }
 
             // The parser closes the reader in its finally block. The connection must be free of an
@@ -210,26 +208,26 @@ inner join " + tempTableName + " tmp on ";
                 return ParseDataReaderToEntity<TEntity>(reader);
 
             //檢查是否是select操作的方法表達式
-            if ( ( ( (MethodCallExpression)(object)queryExpression ).Method.Name != "Select" ) || ( ( (MethodCallExpression)(object)queryExpression ).Arguments.Count != 2 ) )
+            if ( ( ( (MethodCallExpression)queryExpression ).Method.Name != "Select" ) || ( ( (MethodCallExpression)queryExpression ).Arguments.Count != 2 ) )
                 return ParseDataReaderToEntity<TEntity>(reader);
 
             //檢查參數是否是表達式樹
-            if ( ( (MethodCallExpression)(object)queryExpression ).Arguments[1].NodeType != ExpressionType.Quote )
+            if ( ( (MethodCallExpression)queryExpression ).Arguments[1].NodeType != ExpressionType.Quote )
                 return ParseDataReaderToEntity<TEntity>(reader);
 
             // Only a top-level Select(source, quoted lambda) with a member-init body reaches the
             // positional mapping below. Any other shape falls back to name-based mapping.
-            var operand = ( (UnaryExpression)(object)( (MethodCallExpression)(object)queryExpression ).Arguments[1] ).Operand;
+            var operand = ( (UnaryExpression)( (MethodCallExpression)queryExpression ).Arguments[1] ).Operand;
             // 檢查是否包含Lambda
             if ( operand.NodeType != ExpressionType.Lambda )
                 return ParseDataReaderToEntity<TEntity>(reader);
             // 檢查主體Lambda是否是MemberInit
-            var body = ( (LambdaExpression)(object)operand ).Body;
+            var body = ( (LambdaExpression)operand ).Body;
             if ( body.NodeType != ExpressionType.MemberInit )
                 return ParseDataReaderToEntity<TEntity>(reader);
 
             //解析查詢語句中實際的select欄位
-            var propBindings = ( (MemberInitExpression)(object)body ).Bindings;
+            var propBindings = ( (MemberInitExpression)body ).Bindings;
             //解析泛型實體類型的屬性成員
             List<TEntity> result = new List<TEntity>();
             Type entityType = typeof(TEntity);
@@ -298,7 +296,6 @@ inner join " + tempTableName + " tmp on ";
             // mapped table has the same name.
             string tableName = typeof(TEntity).Name;
             IList<TEntity> result = new List<TEntity>();
-            PropertyInfo[] queryPropertyInfos = typeof(TEntity).GetProperties();
 
             //驗證鍵值類型：複雜類型
             if ( keyType.IsValueType || keyType.Name.StartsWith("String") )
@@ -315,7 +312,7 @@ inner join " + tempTableName + " tmp on ";
             }
             else
             {
-                DB = (SqlConnection)(object)dbSet.AsQueryable().GetConnection();
+                DB = (SqlConnection)dbSet.AsQueryable().GetConnection();
             }
 
             DB.BulkCopyToTempTable<TKeys>(tempTableName, keyList);
@@ -374,7 +371,6 @@ inner join " + tempTableName + " tmp on ";
             string tableName = typeof(TEntity).Name;
             string matchName = "";
             IList<TEntity> result = new List<TEntity>();
-            PropertyInfo[] queryPropertyInfos = typeof(TEntity).GetProperties();
 
             //驗證鍵值類型：複雜類型
             if ( keyType.IsValueType || keyType.Name.StartsWith("String") )
@@ -397,7 +393,7 @@ inner join " + tempTableName + " tmp on ";
             }
             else
             {
-                DB = (SqlConnection)(object)dbSet.AsQueryable().GetConnection();
+                DB = (SqlConnection)dbSet.AsQueryable().GetConnection();
             }
 
             DB.BulkCopyToTempTable<TKeys>(tempTableName, keyList, matchName);
@@ -443,7 +439,6 @@ inner join " + tempTableName + " tmp on ";
             Type keyType = typeof(TKeys);
             string matchName = "";
             IList<TEntity> result = new List<TEntity>();
-            PropertyInfo[] queryPropertyInfos = typeof(TEntity).GetProperties();
 
             //驗證鍵值類型：複雜類型
             if ( keyType.IsValueType || keyType.Name.StartsWith("String") )
@@ -470,7 +465,7 @@ inner join " + tempTableName + " tmp on ";
             }
             else
             {
-                DB = (SqlConnection)(object)queryable.GetConnection();
+                DB = (SqlConnection)queryable.GetConnection();
             }
             var objParamter = queryable.GetParamters<TEntity>();
 
@@ -499,7 +494,7 @@ inner join " + tempTableName + " tmp on ";
                 SqlParameter prm = new SqlParameter();
                 prm.ParameterName = item.Name;
                 prm.Value = item.Value;
-                cmd.Parameters.Add(prm); ;
+                cmd.Parameters.Add(prm);
             }
 
             SqlDataReader reader = cmd.ExecuteReader();
@@ -535,7 +530,6 @@ inner join " + tempTableName + " tmp on ";
             string tableName = typeof(TEntity).Name;
             string matchName = "";
             IList<TEntity> result = new List<TEntity>();
-            PropertyInfo[] queryPropertyInfos = typeof(TEntity).GetProperties();
 
             //驗證鍵值類型：複雜類型
             if ( keyType.IsValueType || keyType.Name.StartsWith("String") )

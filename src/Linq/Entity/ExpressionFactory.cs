@@ -328,10 +328,10 @@ namespace Branebex.Common.Linq.Entity
         public IQueryable<TResult> To<TResult>()
         {
             //创建缓存表达式
-            Expression<Func<TSource, TResult>> Bo = GetSelectExpression<TResult>();
+            Expression<Func<TSource, TResult>> selector = GetSelectExpression<TResult>();
 
             // Throws if the instance was built without a queryable.
-            return _queryable.Select<TSource, TResult>(Bo);
+            return _queryable.Select<TSource, TResult>(selector);
         }
 
         //静态缓存对象
@@ -380,11 +380,11 @@ namespace Branebex.Common.Linq.Entity
             IEnumerable<MemberAssignment> memberAssignments = resultPropertyInfo.Select(s => BuildBinding(parameterExpression, s, sourceProperties))
                                                                                 .Where(w => w != null);
 
-            Expression<Func<TSource, TResult>> BO = Expression.Lambda<Func<TSource, TResult>>(
+            Expression<Func<TSource, TResult>> selector = Expression.Lambda<Func<TSource, TResult>>(
                                                             Expression.MemberInit(
                                                                 Expression.New(typeof(TResult)), memberAssignments)
                                                             , parameterExpression);
-            return BO;
+            return selector;
 
         }
 

@@ -34,15 +34,15 @@ namespace Branebex.Common.Linq.Entity
 
         int listComparision(TEntity source, TEntity target)
         {
-            var comparer = typeof(TEntity);
+            var entityType = typeof(TEntity);
             // The property is looked up again on every comparison.
-            var validateProperty = comparer.GetProperty(_orderby.OrderBy);
-            if (validateProperty == null)
+            var orderProperty = entityType.GetProperty(_orderby.OrderBy);
+            if (orderProperty == null)
             {
-                throw new Exception("类" + comparer.Name + "不包含" + _orderby.OrderBy + "属性。");
+                throw new Exception("类" + entityType.Name + "不包含" + _orderby.OrderBy + "属性。");
             }
-            var sourceVal = validateProperty.GetValue(source, null);
-            var targetVal = validateProperty.GetValue(target, null);
+            var sourceVal = orderProperty.GetValue(source, null);
+            var targetVal = orderProperty.GetValue(target, null);
 
 
             if (_orderby.isAsc)

@@ -147,8 +147,7 @@ namespace Branebex.Common.Linq.Entity
             // The parameters belong to the ObjectQuery that the DbQuery wraps, and they hold the
             // values bound into the SQL that the LINQ query produces.
             var linQSql = objectQuery.GetValue(oQuery, null) as ObjectQuery<TEntity>;
-            var parmters = linQSql.Parameters;
-            return parmters;
+            return linQSql.Parameters;
         }
 
         public static IDbConnection GetConnection(this IQueryable queryable)
@@ -170,8 +169,7 @@ namespace Branebex.Common.Linq.Entity
                 .Where(f => f.Name.Equals("InternalContext")).FirstOrDefault();
             var context = internalContext.GetValue(oQuery, null);
             var conn = context.GetType().GetProperties().Where(p => p.Name.Equals("Connection")).FirstOrDefault();
-            var connValue = conn.GetValue(context, null);
-            return (IDbConnection)connValue;
+            return (IDbConnection)conn.GetValue(context, null);
         }
 
 
@@ -196,8 +194,7 @@ namespace Branebex.Common.Linq.Entity
             var conn = context.GetType().GetProperty(
                 "ConnectionStringName",
                 BindingFlags.Instance | BindingFlags.Public);              
-            var connValue = conn.GetValue(context, null).ToString();
-            return connValue;
+            return conn.GetValue(context, null).ToString();
         }
 
         public static string GetDbConnectionKey(this System.Data.Entity.DbContext db) 
@@ -211,8 +208,7 @@ namespace Branebex.Common.Linq.Entity
             var conn = context.GetType().GetProperty(
                 "ConnectionStringName",
                 BindingFlags.Instance | BindingFlags.Public);              
-            var connValue = conn.GetValue(context, null).ToString();
-            return connValue;
+            return conn.GetValue(context, null).ToString();
         }
 
 
