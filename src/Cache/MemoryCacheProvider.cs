@@ -45,8 +45,7 @@ namespace Branebex.Common.Cache
                 cacheEntry.Value = entry;
             }
 
-            value = entry;
-            return value;
+            return entry;
 
 
         }
@@ -63,8 +62,7 @@ namespace Branebex.Common.Cache
                 cacheEntry.Value = entry;
             }
 
-            value = entry;
-            return value;
+            return entry;
 
         }
 
