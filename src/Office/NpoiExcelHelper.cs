@@ -94,8 +94,7 @@ namespace Branebex.Common.Office
         {
             // Groups are keyed by delegate equality. Entries that share the same style delegate
             // form one group, so that style is built only once per workbook.
-            List<IGrouping<Func<NPOI.SS.UserModel.IWorkbook, NPOI.HSSF.UserModel.HSSFCellStyle>, NpoiExcelCellStyle>> cellStyleGroupList = cellStyleList.GroupBy(x => x.StyleFunc).ToList();
-            _cellStyleList = cellStyleGroupList;
+            _cellStyleList = cellStyleList.GroupBy(x => x.StyleFunc).ToList();
         }
 
         /// <summary>
@@ -153,7 +152,7 @@ namespace Branebex.Common.Office
                     var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == -1));
                     if (cellStyle != null)
                     {
-                        cell.CellStyle = (ICellStyle)cellStyle.Style;
+                        cell.CellStyle = cellStyle.Style;
                     }
                     else
                     {
@@ -192,7 +191,7 @@ namespace Branebex.Common.Office
                         var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle.Style;
+                            cell.CellStyle = cellStyle.Style;
                         }
                     }
                 }
@@ -246,7 +245,7 @@ namespace Branebex.Common.Office
                     var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == -1));
                     if (cellStyle != null)
                     {
-                        cell.CellStyle = (ICellStyle)cellStyle.Style;
+                        cell.CellStyle = cellStyle.Style;
                     }
                     else
                     {
@@ -280,16 +279,16 @@ namespace Branebex.Common.Office
                         var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle.Style;
+                            cell.CellStyle = cellStyle.Style;
                         }
                     }
                 }
             }
 
-            string filePaht1 = System.IO.Path.Combine(filePath, filename);
+            string fullPath = System.IO.Path.Combine(filePath, filename);
             // Append creates the file when it is absent, which the fresh GUID name makes the
             // expected case.
-            FileStream fileStream = new FileStream(filePaht1, FileMode.Append, FileAccess.Write);
+            FileStream fileStream = new FileStream(fullPath, FileMode.Append, FileAccess.Write);
             workbook.Write(fileStream);
             fileStream.Flush();
             fileStream.Close();
@@ -313,8 +312,6 @@ namespace Branebex.Common.Office
             {
                 HttpHelper.Current.Response.Headers.Add("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(fname, System.Text.Encoding.UTF8));
             }
-
-            string strBufferLine = String.Empty;
 
             // Each match is one <tr>…</tr> block. The lazy quantifier stops at the first closing
             // tag, so a nested table would split rows.
@@ -346,7 +343,6 @@ namespace Branebex.Common.Office
             {
                 HSSFRow dataRow = (HSSFRow)sheet.CreateRow(i);
                 //取得当前行td
-                strBufferLine = Rows[i].Value;
                 // Cell index j counts the <td> matches in this row. It is used only for looking up
                 // preset styles.
                 MatchCollection Cols = Regex.Matches(Rows[i].Value, @"<td[^>]*>[\s\S]*?<\/td>", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
@@ -360,23 +356,23 @@ namespace Branebex.Common.Office
                     if (m.Success)
                     {
                         //取得列与行,合并开始位置
-                        int row = Convert.ToInt32(m.Groups["row"].Value);
-                        int col = Convert.ToInt32(m.Groups["col"].Value);
-                        int row1 = Convert.ToInt32(m.Groups["row1"].Value);
-                        int col1 = Convert.ToInt32(m.Groups["col1"].Value);
+                        int rowSpan = Convert.ToInt32(m.Groups["row"].Value);
+                        int colSpan = Convert.ToInt32(m.Groups["col"].Value);
+                        int startRow = Convert.ToInt32(m.Groups["row1"].Value);
+                        int startCol = Convert.ToInt32(m.Groups["col1"].Value);
                         string value = m.Groups["value"].Value;
                         // A colspan of 1 writes one cell and sizes its column. A colspan of 0
                         // writes the cell without resizing. A colspan above 1 is written by the
                         // merge loop below, which fills every spanned column.
-                        if (col == 1)
+                        if (colSpan == 1)
                         {
                             //生成excel行与列
-                            HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(col1);
+                            HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(startCol);
 
                             dataCell.SetCellValue(value);
                             if (cellStyle != null)
                             {
-                                dataCell.CellStyle = (ICellStyle)cellStyle.Style;
+                                dataCell.CellStyle = cellStyle.Style;
                             }
                             else
                             {
@@ -390,16 +386,16 @@ namespace Branebex.Common.Office
                                 // hence the * 256.
                                 int width = value.Length * 25 / 6;
                                 if (width > 255) width = 250;
-                                sheet.SetColumnWidth(col1, width * 256);
+                                sheet.SetColumnWidth(startCol, width * 256);
                             }
                         }
-                        else if (col == 0)
+                        else if (colSpan == 0)
                         {
-                            HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(col1);
+                            HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(startCol);
                             dataCell.SetCellValue(value);
                             if (cellStyle != null)
                             {
-                                dataCell.CellStyle = (ICellStyle)cellStyle.Style;
+                                dataCell.CellStyle = cellStyle.Style;
                             }
                             else
                             {
@@ -407,56 +403,56 @@ namespace Branebex.Common.Office
                             }
                         }
                         //处理行号 或 列数大于一时进行合并操作
-                        if (row > 1 || col > 1)
+                        if (rowSpan > 1 || colSpan > 1)
                         {
-                            int oldRow = 0;
-                            int oldRw = 0;
-                            int oldCol = 0;
-                            int oldCL = 0;
+                            int firstRow = 0;
+                            int lastRow = 0;
+                            int firstCol = 0;
+                            int lastCol = 0;
                             // With rowspan > 1 the range runs from the "row" attribute for rowspan
                             // rows. For example, row="4" rowspan="2" covers rows 4–5. Otherwise
                             // the merge stays on the current HTML row i.
-                            if (row > 1)
+                            if (rowSpan > 1)
                             {
-                                oldRow = row1;
-                                oldRw = oldRow + row - 1;
+                                firstRow = startRow;
+                                lastRow = firstRow + rowSpan - 1;
                             }
                             else
                             {
-                                oldRow = oldRw = i;
+                                firstRow = lastRow = i;
                             }
                             // Every spanned column gets the value and style, so borders show along
                             // the whole merged area. For example, col="1" colspan="3" fills
                             // columns 1–3.
-                            if (col > 1)
+                            if (colSpan > 1)
                             {
-                                oldCol = col1;
-                                int cl = col1 + col;
-                                for (; col1 < cl; col1++)
+                                firstCol = startCol;
+                                int cl = startCol + colSpan;
+                                for (; startCol < cl; startCol++)
                                 {
-                                    HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(col1);
+                                    HSSFCell dataCell = (HSSFCell)dataRow.CreateCell(startCol);
                                     dataCell.SetCellValue(value);
                                     if (cellStyle != null)
                                     {
-                                        dataCell.CellStyle = (ICellStyle)cellStyle.Style;
+                                        dataCell.CellStyle = cellStyle.Style;
                                     }
                                     else
                                     {
                                         dataCell.CellStyle = style1;
                                     }
                                 }
-                                // col1 was advanced past the span by the loop, so the last merged
-                                // column is col1 - 1.
-                                oldCL = col1 - 1;
+                                // startCol was advanced past the span by the loop, so the last merged
+                                // column is startCol - 1.
+                                lastCol = startCol - 1;
                             }
                             else
                             {
                                 // A single-column merge: the range starts and ends at the cell's
                                 // own column.
-                                oldCL = oldCol = col1;
+                                lastCol = firstCol = startCol;
                             }
 
-                            sheet.AddMergedRegion(new CellRangeAddress(oldRow, oldRw, oldCol, oldCL));
+                            sheet.AddMergedRegion(new CellRangeAddress(firstRow, lastRow, firstCol, lastCol));
                         }
                     }
                 }
@@ -521,7 +517,7 @@ namespace Branebex.Common.Office
                     var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == 0));
                     if (cellStyle != null)
                     {
-                        cell.CellStyle = (ICellStyle)cellStyle.Style;
+                        cell.CellStyle = cellStyle.Style;
                     }
                     else
                     {
@@ -549,7 +545,7 @@ namespace Branebex.Common.Office
                         var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle.Style;
+                            cell.CellStyle = cellStyle.Style;
                         }
                     }
                 }
@@ -896,7 +892,7 @@ namespace Branebex.Common.Office
                         // row 10.
                         if (row != item.StartRow + offset)
                         {
-                            IRow newRow = sheet.CopyRow(row - 1, row);
+                            sheet.CopyRow(row - 1, row);
                             offset++;
                         }
                         IRow excelRow = sheet.GetRow(row);
@@ -1049,7 +1045,7 @@ namespace Branebex.Common.Office
                     var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == 0));
                     if (cellStyle != null)
                     {
-                        cell.CellStyle = (ICellStyle)cellStyle.Style;
+                        cell.CellStyle = cellStyle.Style;
                     }
                     else
                     {
@@ -1077,7 +1073,7 @@ namespace Branebex.Common.Office
                         var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle.Style;
+                            cell.CellStyle = cellStyle.Style;
                         }
                     }
                 }
@@ -1128,7 +1124,7 @@ namespace Branebex.Common.Office
                         var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == 0));
                         if (cellStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle.Style;
+                            cell.CellStyle = cellStyle.Style;
                         }
                         else
                         {
@@ -1156,7 +1152,7 @@ namespace Branebex.Common.Office
                             var cellStyle = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                             if (cellStyle != null)
                             {
-                                cell.CellStyle = (ICellStyle)cellStyle.Style;
+                                cell.CellStyle = cellStyle.Style;
                             }
                         }
                     }
@@ -1256,7 +1252,7 @@ namespace Branebex.Common.Office
         /// <summary>
         /// EXCEL工作簿（Excel工作簿为最大单位，可含一至多个Excel工作表）
         /// </summary>
-        internal HSSFWorkbook Wookbook { get; set; }
+        internal HSSFWorkbook Workbook { get; set; }
 
         internal ISheet Sheet { get; set; }
         /// <summary>
@@ -1274,9 +1270,9 @@ namespace Branebex.Common.Office
             {
                 // The returned helper holds this workbook and sheet. CreateStyle, SetValue,
                 // MergeColumn, DrawBorder and Save all work on them.
-                excel.Wookbook = new HSSFWorkbook();
+                excel.Workbook = new HSSFWorkbook();
                 //新建表
-                excel.Sheet = excel.Wookbook.CreateSheet("sheet1");//创建了一个空sheet
+                excel.Sheet = excel.Workbook.CreateSheet("sheet1");//创建了一个空sheet
                 //第一行
                 IRow row = excel.Sheet.CreateRow(0);//在sheet里创建了第一行
                 for (int i = 0; i < Columns.Length; i++)
@@ -1298,7 +1294,7 @@ namespace Branebex.Common.Office
         /// <returns></returns>
         public ICellStyle CreateStyle()
         {
-            return Wookbook.CreateCellStyle();
+            return Workbook.CreateCellStyle();
         }
 
         /// <summary>
@@ -1310,7 +1306,7 @@ namespace Branebex.Common.Office
         public void SetValue(DataTable dtSource, ICellStyle headerStyle = null, ICellStyle cellStyle = null)
         {
             //按照指定值存放
-            var styleCellList = _cellStyleList.Select(x => new { Style = x.Key(Wookbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var styleCellList = _cellStyleList.Select(x => new { Style = x.Key(Workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
             if (dtSource.Columns.Count > 0)
             {
                 // Row 0 is created again, replacing the header row written by Create with the
@@ -1323,7 +1319,7 @@ namespace Branebex.Common.Office
                     var cellStyle1 = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == i && w.RowIndex == 0));
                     if (cellStyle1 != null)
                     {
-                        cell.CellStyle = (ICellStyle)cellStyle1.Style;
+                        cell.CellStyle = cellStyle1.Style;
                     }
                     // An explicit headerStyle is applied after the preset, so it overrides any
                     // preset style on the header.
@@ -1356,7 +1352,7 @@ namespace Branebex.Common.Office
                         var cellStyle1 = styleCellList.FirstOrDefault(x => x.CellList.Any(w => w.ColumnIndex == j && w.RowIndex == i));
                         if (cellStyle1 != null)
                         {
-                            cell.CellStyle = (ICellStyle)cellStyle1.Style;
+                            cell.CellStyle = cellStyle1.Style;
                         }
                         // An explicit cellStyle overrides presets for every data cell.
                         if (cellStyle != null)
@@ -1407,13 +1403,13 @@ namespace Branebex.Common.Office
 
                 for (int j = 0; j <= lastColumn - firstColumn; j++)
                 {
-                    var execlCell = row.GetCell(j + firstColumn);
+                    var excelCell = row.GetCell(j + firstColumn);
                     // This edits the cell's style object, not a copy. Every other cell sharing
                     // that style gets the same borders.
-                    execlCell.CellStyle.BorderTop = BorderStyle.Medium;
-                    execlCell.CellStyle.BorderBottom = BorderStyle.Medium;
-                    execlCell.CellStyle.BorderLeft = BorderStyle.Medium;
-                    execlCell.CellStyle.BorderRight = BorderStyle.Medium;
+                    excelCell.CellStyle.BorderTop = BorderStyle.Medium;
+                    excelCell.CellStyle.BorderBottom = BorderStyle.Medium;
+                    excelCell.CellStyle.BorderLeft = BorderStyle.Medium;
+                    excelCell.CellStyle.BorderRight = BorderStyle.Medium;
                 }
             }
 
@@ -1428,7 +1424,7 @@ namespace Branebex.Common.Office
             {
                 // Create mode overwrites any file already at Path.
                 FileStream file = new FileStream(this.Path, System.IO.FileMode.Create);
-                Wookbook.Write(file);
+                Workbook.Write(file);
                 file.Dispose();
             }
             catch (Exception e)
@@ -1444,7 +1440,7 @@ namespace Branebex.Common.Office
         {
             Path = null;
             Sheet = null;
-            Wookbook = null;
+            Workbook = null;
         }
 
         #endregion
@@ -1559,8 +1555,8 @@ namespace Branebex.Common.Office
             // aborts. Each header cell must hold text for StringCellValue to be read.
             for (int i = 0; i < headValueList.Count; i++)
             {
-                var heard = head.Cells.Select(x => x.StringCellValue).Contains(headValueList[i]);
-                if (!heard)
+                var found = head.Cells.Select(x => x.StringCellValue).Contains(headValueList[i]);
+                if (!found)
                     throw new Exception("Excel导入列信息不完整。");
             }
 
@@ -1656,14 +1652,14 @@ namespace Branebex.Common.Office
         /// Excel单元格转属性
         /// 针对任意类型歹平到泛型属性时（必须实例化后才可以设置值而另一种如Nullable的处理方式需要有数值类型）
         /// </summary>
-        /// <param name="distanceType"></param>
+        /// <param name="targetType"></param>
         /// <param name="sourceCell"></param>
         /// <returns></returns>
-        static object GetExcelCellToProperty(Type distanceType, ICell sourceCell)
+        static object GetExcelCellToProperty(Type targetType, ICell sourceCell)
         {
             // Value types start from their default, such as 0 or DateTime.MinValue. Reference
             // types start from null. This default is returned for blank or missing cells.
-            object resultValue = (distanceType.IsValueType) ? Activator.CreateInstance(distanceType) : null;
+            object resultValue = (targetType.IsValueType) ? Activator.CreateInstance(targetType) : null;
             if (sourceCell == null || string.IsNullOrEmpty(sourceCell.ToString()))
             {
                 return resultValue;
@@ -1682,7 +1678,7 @@ namespace Branebex.Common.Office
                 case CellType.Error: value = sourceCell.ErrorCellValue; break;
                 default: break;
             }
-            var nameType = distanceType.Name;
+            var nameType = targetType.Name;
             // The match is on the lower-cased Type.Name, so Int32 arrives as "int32", and any
             // Nullable<T> as "nullable`1".
             switch (nameType.ToLower())
@@ -1699,19 +1695,19 @@ namespace Branebex.Common.Office
                     // The double is converted through its text. 12 converts to 12, but 12.5
                     // throws. A text cell throws as well, and the caller records that as a row
                     // error.
-                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
+                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue.ToString(), targetType);
                     break;
                 case "nullable`1":
                 case "float":
                     // A nullable target is read as its underlying type.
-                    resultValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(distanceType), sourceCell);
+                    resultValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(targetType), sourceCell);
                     break;
                 case "single":
-                    resultValue = (float)Convert.ChangeType(sourceCell.NumericCellValue.ToString(), distanceType);
+                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue.ToString(), targetType);
                     break;
                 case "decimal":
                 case "double":
-                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue, distanceType);
+                    resultValue = Convert.ChangeType(sourceCell.NumericCellValue, targetType);
                     break;
                 case "boolean":
                     resultValue = sourceCell.BooleanCellValue;
@@ -1772,7 +1768,7 @@ namespace Branebex.Common.Office
                 //单元格样式
                 ICellStyle cellStyle = workbook.CreateCellStyle();
                 // This red-font style is used for the "ErrorMessage" column of data rows.
-                ICellStyle ce = setCellStyle(workbook);
+                ICellStyle errorStyle = setCellStyle(workbook);
                 //表头字体
                 var font = workbook.CreateFont();
                 font.Color = HSSFColor.Red.Index;
@@ -1789,7 +1785,7 @@ namespace Branebex.Common.Office
                     var customizeStyle = cellStyleList.FirstOrDefault(x => x.ColumnIndex == i && x.RowIndex == 0);
                     if (customizeStyle != null)
                     {
-                        cell.CellStyle = (ICellStyle)customizeStyle.StyleFunc(workbook);
+                        cell.CellStyle = customizeStyle.StyleFunc(workbook);
                     }
                 }
                 //循环放在
@@ -1846,11 +1842,11 @@ namespace Branebex.Common.Office
                         var customizeStyle = cellStyleList.FirstOrDefault(x => x.ColumnIndex == i && x.RowIndex == rowIndex);
                         if (customizeStyle != null)
                         {
-                            cell.CellStyle = (ICellStyle)customizeStyle.StyleFunc(workbook);
+                            cell.CellStyle = customizeStyle.StyleFunc(workbook);
                         }
                         else if (headerList[i].Equals("ErrorMessage"))
                         {
-                            cell.CellStyle = ce;
+                            cell.CellStyle = errorStyle;
                         }
                     }
                     rowIndex++;

@@ -65,9 +65,7 @@ namespace Branebex.Common.Utility
         public void PresetCellStyle(List<NpoiExcelCellStyle> cellStyleList)
         {
             //对单元格样式对象集合进行分组
-            var tempItems = cellStyleList.GroupBy(x => x.StyleFunc).ToList();
-
-            _cellStyleList = tempItems;
+            _cellStyleList = cellStyleList.GroupBy(x => x.StyleFunc).ToList();
         }
 
         /// <summary>
@@ -96,13 +94,12 @@ namespace Branebex.Common.Utility
             // above are kept.
             HttpContext.Current.Response.Clear();
             //将表格数据Datatable添加到Excel表格中
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
+            HSSFWorkbook workbook = new HSSFWorkbook();
 
-            ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
+            ISheet sheet = workbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.Black.Index;
             //设置单元格样式
-            ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+            ICellStyle commonStyle = workbook.CreateCellStyle();
             //边框样式
             commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
             commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
@@ -112,15 +109,15 @@ namespace Branebex.Common.Utility
             commonStyle.Alignment = HorizontalAlignment.Center;
             commonStyle.VerticalAlignment = VerticalAlignment.Center;
             //字体显示
-            IFont font = xssfworkbook.CreateFont();
+            IFont font = workbook.CreateFont();
             font.FontHeightInPoints = 12;
-            font.Boldweight = 700;
+            font.Boldweight = (short)FontBoldWeight.Bold;
             commonStyle.SetFont(font);
 
             // Each preset group's factory is called once per workbook, because cell styles belong
             // to the workbook that created them and cannot be shared across workbooks. If one cell
             // appears in several groups, the first group in list order wins.
-            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
 
 
             //设置表头
@@ -199,7 +196,7 @@ namespace Branebex.Common.Utility
 
             using (MemoryStream ms = new MemoryStream())
             {
-                xssfworkbook.Write(ms);
+                workbook.Write(ms);
                 HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 // Response.End stops the request by throwing ThreadAbortException. Nothing after
                 // this call runs, and callers' code after Export does not run either.
@@ -225,15 +222,13 @@ namespace Branebex.Common.Utility
                 HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(fileName, System.Text.Encoding.UTF8));
             }
             HttpContext.Current.Response.Clear();
-            string rowValue = string.Empty;
             //解析html获取行
             MatchCollection tblRows = Regex.Matches(html, "<tr[^>]*>[\\s\\S]*?<\\/tr>", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
             //将表格数据Datatable添加到Excel表格中
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
-            HSSFSheet sheet = (HSSFSheet)xssfworkbook.CreateSheet("Sheet1");
-            short color = HSSFColor.Black.Index;
+            HSSFWorkbook workbook = new HSSFWorkbook();
+            HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("Sheet1");
             //设置单元格样式
-            ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+            ICellStyle commonStyle = workbook.CreateCellStyle();
             //边框样式
             commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
             commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
@@ -243,16 +238,15 @@ namespace Branebex.Common.Utility
             commonStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             commonStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             //字体显示
-            IFont font = xssfworkbook.CreateFont();
+            IFont font = workbook.CreateFont();
             font.FontHeightInPoints = 12;
-            font.Boldweight = 700;
+            font.Boldweight = (short)FontBoldWeight.Bold;
             commonStyle.SetFont(font);
 
-            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
             for (int rowIndex = 0; rowIndex < tblRows.Count; rowIndex++)
             {
                 HSSFRow rowTemp = (HSSFRow)sheet.CreateRow(rowIndex);
-                rowValue = tblRows[rowIndex].Value;
                 MatchCollection cells = Regex.Matches(tblRows[rowIndex].Value, "<td[^>]*>[\\s\\S]*?<\\/td>", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
                 for (int cellIndex = 0; cellIndex < cells.Count; cellIndex++)
                 {
@@ -313,7 +307,7 @@ namespace Branebex.Common.Utility
                         if (nRow > 1 || nCol > 1)
                         {
                             //合并单元格
-                            int firstR = 0, lastR = 0, firtC = 0, lastC = 0;
+                            int firstR = 0, lastR = 0, firstC = 0, lastC = 0;
                             // For vertical merges the first row comes from the row attribute, not
                             // from the tr position. Horizontal-only merges use the current tr
                             // index.
@@ -328,7 +322,7 @@ namespace Branebex.Common.Utility
                             }
                             if (nCol > 1)
                             {
-                                firtC = nCol1;
+                                firstC = nCol1;
                                 // lastC first holds the exclusive end. The loop fills every
                                 // spanned column with the same value and style, and then lastC is
                                 // set back to the inclusive last column. For example, col=2 and
@@ -351,17 +345,17 @@ namespace Branebex.Common.Utility
                             }
                             else
                             {
-                                firtC = lastC = nCol1;
+                                firstC = lastC = nCol1;
                             }
 
-                            sheet.AddMergedRegion(new CellRangeAddress(firstR, lastR, firtC, lastC));
+                            sheet.AddMergedRegion(new CellRangeAddress(firstR, lastR, firstC, lastC));
                         }
                     }
                 }
             }
             using (MemoryStream ms = new MemoryStream())
             {
-                xssfworkbook.Write(ms);
+                workbook.Write(ms);
                 HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 HttpContext.Current.Response.End();
             }
@@ -384,15 +378,14 @@ namespace Branebex.Common.Utility
 
             HttpContext.Current.Response.Clear();
             //将表格数据Datatable添加到Excel表格中
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
+            HSSFWorkbook workbook = new HSSFWorkbook();
 
-            ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
+            ISheet sheet = workbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
 
-            ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+            ICellStyle commonStyle = workbook.CreateCellStyle();
             //边框样式
             commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thick;
             commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thick;
@@ -403,12 +396,12 @@ namespace Branebex.Common.Utility
             commonStyle.VerticalAlignment = VerticalAlignment.Center;
 
             //字体显示
-            IFont font = xssfworkbook.CreateFont();
+            IFont font = workbook.CreateFont();
             font.FontHeightInPoints = 12;
-            font.Boldweight = 700;
+            font.Boldweight = (short)FontBoldWeight.Bold;
             commonStyle.SetFont(font);
 
-            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
             //设置表头
             if (dtSource.Columns.Count > 0)
             {
@@ -466,7 +459,7 @@ namespace Branebex.Common.Utility
 
             using (MemoryStream ms = new MemoryStream())
             {
-                xssfworkbook.Write(ms);
+                workbook.Write(ms);
                 HttpContext.Current.Response.BinaryWrite(ms.ToArray());
                 HttpContext.Current.Response.End();
             }
@@ -476,17 +469,14 @@ namespace Branebex.Common.Utility
 
         public byte[] ExportMemoryStream(DataTable dtSource, string FileName, string[] CloumnList)
         {
-            string fileName = FileName + DateTime.Now.ToString("yyyyMMdd") + ".xls";
-
             //将表格数据Datatable添加到Excel表格中
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
+            HSSFWorkbook workbook = new HSSFWorkbook();
 
-            ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
+            ISheet sheet = workbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
-            ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+            ICellStyle commonStyle = workbook.CreateCellStyle();
             //边框样式
             commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thick;
             commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thick;
@@ -496,12 +486,12 @@ namespace Branebex.Common.Utility
             commonStyle.Alignment = HorizontalAlignment.Center;
             commonStyle.VerticalAlignment = VerticalAlignment.Center;
             //字体显示
-            IFont font = xssfworkbook.CreateFont();
+            IFont font = workbook.CreateFont();
             font.FontHeightInPoints = 12;
-            font.Boldweight = 700;
+            font.Boldweight = (short)FontBoldWeight.Bold;
             commonStyle.SetFont(font);
 
-            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
             //设置表头
             if (CloumnList.Length > 0)
             {
@@ -557,11 +547,11 @@ namespace Branebex.Common.Utility
 
             using (MemoryStream ms = new MemoryStream())
             {
-                xssfworkbook.Write(ms);
+                workbook.Write(ms);
                 // ToArray returns only the bytes the workbook wrote, so the array is exactly the
                 // .xls file.
                 byte[] ls_byte = ms.ToArray();//这是EXCEL
-                xssfworkbook = null;
+                workbook = null;
                 ms.Close();
                 ms.Dispose();
                 return ls_byte;
@@ -577,9 +567,9 @@ namespace Branebex.Common.Utility
 
             DataTable dtSource = new DataTable();
             // Only .xls files can be read here, because HSSFWorkbook cannot open .xlsx.
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
+            HSSFWorkbook workbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
 
-            ISheet sheet = xssfworkbook.GetSheetAt(0); //默认第一个excel sheet
+            ISheet sheet = workbook.GetSheetAt(0); //默认第一个excel sheet
             int numberOfRow = sheet.LastRowNum + 1; //excel 行数 
             // The column count comes from the physical cells of row 0. Data further right than row
             // 0 reaches is not read; rows run to the last one, and a gap row comes through empty.
@@ -611,7 +601,7 @@ namespace Branebex.Common.Utility
                 throw;
             }
             sheet = null;
-            xssfworkbook = null;
+            workbook = null;
 
             return dtSource;
         }
@@ -624,9 +614,9 @@ namespace Branebex.Common.Utility
         {
 
             DataTable dtSource = new DataTable();
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
+            HSSFWorkbook workbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
 
-            ISheet sheet = xssfworkbook.GetSheetAt(0); //默认第一个excel sheet
+            ISheet sheet = workbook.GetSheetAt(0); //默认第一个excel sheet
             int numberOfRow = sheet.LastRowNum + 1; //excel 行数 
             int numberOfCell = sheet.GetRow(0).PhysicalNumberOfCells;//excel 列数 
             try
@@ -654,7 +644,7 @@ namespace Branebex.Common.Utility
                 throw;
             }
             sheet = null;
-            xssfworkbook = null;
+            workbook = null;
             return dtSource;
         }
 
@@ -666,11 +656,11 @@ namespace Branebex.Common.Utility
         public DataSet ImpotAllExcel(string FilePath)
         {
             DataSet ds = new DataSet();
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
+            HSSFWorkbook workbook = new HSSFWorkbook(File.Open(FilePath, FileMode.Open));
 
-            for (int i = 0; i < xssfworkbook.NumberOfSheets; i++)
+            for (int i = 0; i < workbook.NumberOfSheets; i++)
             {
-                ISheet sheet = xssfworkbook.GetSheetAt(i);
+                ISheet sheet = workbook.GetSheetAt(i);
                 // Each sheet becomes a table named after the sheet, in workbook order, and each
                 // sheet's header is taken from its own row 0.
                 DataTable dtSource = new DataTable(sheet.SheetName);
@@ -703,7 +693,7 @@ namespace Branebex.Common.Utility
                 ds.Tables.Add(dtSource);
             }
 
-            xssfworkbook = null;
+            workbook = null;
             return ds;
         }
 
@@ -781,15 +771,14 @@ namespace Branebex.Common.Utility
         {
 
             //将表格数据Datatable添加到Excel表格中
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
+            HSSFWorkbook workbook = new HSSFWorkbook();
 
-            ISheet sheet = xssfworkbook.CreateSheet("Sheet1");
+            ISheet sheet = workbook.CreateSheet("Sheet1");
             sheet.DefaultColumnWidth = 15;
-            short color = HSSFColor.Black.Index;
             //设置单元格样式
 
 
-            ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+            ICellStyle commonStyle = workbook.CreateCellStyle();
             //边框样式
             commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thick;
             commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thick;
@@ -800,12 +789,12 @@ namespace Branebex.Common.Utility
             commonStyle.VerticalAlignment = VerticalAlignment.Center;
 
             //字体显示
-            IFont font = xssfworkbook.CreateFont();
+            IFont font = workbook.CreateFont();
             font.FontHeightInPoints = 12;
-            font.Boldweight = 700;
+            font.Boldweight = (short)FontBoldWeight.Bold;
             commonStyle.SetFont(font);
 
-            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
             //设置表头
             if (dtSource.Columns.Count > 0)
             {
@@ -859,9 +848,9 @@ namespace Branebex.Common.Utility
             }
 
             FileStream file = new FileStream(filpath, FileMode.Create);
-            xssfworkbook.Write(file);
+            workbook.Write(file);
             file.Dispose();
-            xssfworkbook = null;
+            workbook = null;
 
         }
 
@@ -872,19 +861,18 @@ namespace Branebex.Common.Utility
         /// <param name="filpath">文件地址</param>
         public void SaveInServer(DataSet dsSource, string filpath)
         {
-            HSSFWorkbook xssfworkbook = new HSSFWorkbook();
+            HSSFWorkbook workbook = new HSSFWorkbook();
 
             foreach (DataTable dtSource in dsSource.Tables)
             {
                 // Each table becomes one sheet named after its TableName. NPOI rejects duplicate
                 // or invalid sheet names, so the tables need distinct, valid names.
-                ISheet sheet = xssfworkbook.CreateSheet(dtSource.TableName);
+                ISheet sheet = workbook.CreateSheet(dtSource.TableName);
                 sheet.DefaultColumnWidth = 15;
-                short color = HSSFColor.Black.Index;
-                //设置单元格样式
+                    //设置单元格样式
 
 
-                ICellStyle commonStyle = xssfworkbook.CreateCellStyle();
+                ICellStyle commonStyle = workbook.CreateCellStyle();
                 //边框样式
                 commonStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thick;
                 commonStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thick;
@@ -895,14 +883,14 @@ namespace Branebex.Common.Utility
                 commonStyle.VerticalAlignment = VerticalAlignment.Center;
 
                 //字体显示
-                IFont font = xssfworkbook.CreateFont();
+                IFont font = workbook.CreateFont();
                 font.FontHeightInPoints = 12;
-                font.Boldweight = 700;
+                font.Boldweight = (short)FontBoldWeight.Bold;
                 commonStyle.SetFont(font);
 
                 // Preset styles are built again for every sheet. The same RowIndex and ColumnIndex
                 // therefore apply to each sheet.
-                var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(xssfworkbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+                var cellStyle = _cellStyleList.Select(x => new { Style = x.Key(workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
                 //设置表头
                 if (dtSource.Columns.Count > 0)
                 {
@@ -957,9 +945,9 @@ namespace Branebex.Common.Utility
             }
 
             FileStream file = new FileStream(filpath, FileMode.Create);
-            xssfworkbook.Write(file);
+            workbook.Write(file);
             file.Dispose();
-            xssfworkbook = null;
+            workbook = null;
 
         }
 
@@ -1078,7 +1066,7 @@ namespace Branebex.Common.Utility
             set;
         }
 
-        internal HSSFWorkbook Wookbook
+        internal HSSFWorkbook Workbook
         {
             get;
             set;
@@ -1103,9 +1091,9 @@ namespace Branebex.Common.Utility
             try
             {
 
-                newExcel.Wookbook = new HSSFWorkbook();
+                newExcel.Workbook = new HSSFWorkbook();
 
-                newExcel.Sheet = newExcel.Wookbook.CreateSheet("sheet1");
+                newExcel.Sheet = newExcel.Workbook.CreateSheet("sheet1");
 
                 IRow rowHeader = newExcel.Sheet.CreateRow(0);
 
@@ -1130,7 +1118,7 @@ namespace Branebex.Common.Utility
         /// <returns></returns>
         public ICellStyle CreateStyle()
         {
-            return Wookbook.CreateCellStyle();
+            return Workbook.CreateCellStyle();
         }
 
         /// <summary>
@@ -1143,7 +1131,7 @@ namespace Branebex.Common.Utility
         {
             // Presets must be set before this call, because styles are built from the current list
             // against this workbook.
-            var cellStyleItems = _cellStyleList.Select(x => new { Style = x.Key(Wookbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
+            var cellStyleItems = _cellStyleList.Select(x => new { Style = x.Key(Workbook), CellList = x.Select(w => new { w.RowIndex, w.ColumnIndex }).ToList() }).ToList();
 
             if (dtSource.Columns.Count > 0)
             {
@@ -1247,7 +1235,7 @@ namespace Branebex.Common.Utility
             {
                 // FileMode.Create overwrites any file already at Path.
                 FileStream file = new FileStream(Path, FileMode.Create);
-                Wookbook.Write(file);
+                Workbook.Write(file);
                 file.Dispose();
             }
             catch (Exception e)
@@ -1264,7 +1252,7 @@ namespace Branebex.Common.Utility
         {
             this.Path = null;
             this.Sheet = null;
-            this.Wookbook = null;
+            this.Workbook = null;
         }
 
         #region 将Excel转为对象
@@ -1352,10 +1340,10 @@ namespace Branebex.Common.Utility
             List<T> list = new List<T>();
             var head = cellHeard.Keys.ToList();
             var headName = cellHeard.Values.ToList();
-            IRow hearRow = sheet.GetRow(0);
+            IRow headerRow = sheet.GetRow(0);
             for (int i = 0; i < headName.Count; i++)
             {
-                if (!hearRow.Cells.Select(x => x.StringCellValue).Contains(headName[i]))
+                if (!headerRow.Cells.Select(x => x.StringCellValue).Contains(headName[i]))
                 {
                     throw new Exception("Excel导入列信息不完整。");
                 }
@@ -1391,14 +1379,14 @@ namespace Branebex.Common.Utility
                     // If A or B does not exist, the column is silently skipped.
                     if (head[j].IndexOf(".") >= 0)
                     {
-                        var parentProperty = head[j].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                        var parentPropertyName = parentProperty[0];
-                        var childPropertyName = parentProperty[1];
-                        var parentExitProperty = entity.GetType().GetProperty(parentPropertyName);
-                        if (parentExitProperty != null)
+                        var propertyNames = head[j].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                        var parentPropertyName = propertyNames[0];
+                        var childPropertyName = propertyNames[1];
+                        var parentProperty = entity.GetType().GetProperty(parentPropertyName);
+                        if (parentProperty != null)
                         {
-                            var parentProertyOjb = entity.GetType().GetProperty(parentPropertyName).GetValue(entity, null);
-                            var childProperty = parentExitProperty.PropertyType.GetProperty(childPropertyName);
+                            var parentPropertyObj = entity.GetType().GetProperty(parentPropertyName).GetValue(entity, null);
+                            var childProperty = parentProperty.PropertyType.GetProperty(childPropertyName);
                             if (childProperty != null)
                             {
                                 try
@@ -1406,7 +1394,7 @@ namespace Branebex.Common.Utility
                                     // The parent object must already exist on a fresh T. Setting a
                                     // property on a null parent throws, and the catch below
                                     // reports that as a conversion error for this column.
-                                    childProperty.SetValue(parentProertyOjb, GetExcelCellToProperty(childProperty.PropertyType, sheet.GetRow(i).GetCell(j)), null);
+                                    childProperty.SetValue(parentPropertyObj, GetExcelCellToProperty(childProperty.PropertyType, sheet.GetRow(i).GetCell(j)), null);
                                 }
                                 catch (Exception)
                                 {
@@ -1428,12 +1416,12 @@ namespace Branebex.Common.Utility
                     }
                     else
                     {
-                        var exitProperty = entity.GetType().GetProperty(head[j]);
-                        if (exitProperty != null)
+                        var property = entity.GetType().GetProperty(head[j]);
+                        if (property != null)
                         {
                             try
                             {
-                                exitProperty.SetValue(entity, GetExcelCellToProperty(exitProperty.PropertyType, sheet.GetRow(i).GetCell(j)), null);
+                                property.SetValue(entity, GetExcelCellToProperty(property.PropertyType, sheet.GetRow(i).GetCell(j)), null);
                             }
                             catch (Exception)
                             {
@@ -1459,12 +1447,12 @@ namespace Branebex.Common.Utility
         /// <summary>
         /// 单元格类型转换
         /// </summary>
-        /// <param name="distanceType"></param>
+        /// <param name="targetType"></param>
         /// <param name="sourceCell"></param>
         /// <returns></returns>
-        private static object GetExcelCellToProperty(Type distanceType, ICell sourceCell)
+        private static object GetExcelCellToProperty(Type targetType, ICell sourceCell)
         {
-            var propertyValue = distanceType.IsValueType ? Activator.CreateInstance(distanceType) : null;
+            var propertyValue = targetType.IsValueType ? Activator.CreateInstance(targetType) : null;
 
             if (sourceCell == null || String.IsNullOrEmpty(sourceCell.ToString())) { return propertyValue; }
             object obj = null;
@@ -1506,7 +1494,7 @@ namespace Branebex.Common.Utility
             // The switch uses the CLR short type name in lower case, for example "int32", "string"
             // or "nullable`1". Types with no case here, such as long, keep the default value chosen
             // above.
-            string typeName = distanceType.Name;
+            string typeName = targetType.Name;
             switch (typeName.ToLower())
             {
                 case "string":
@@ -1523,43 +1511,43 @@ namespace Branebex.Common.Utility
                         // conversion error. The value goes through its string form: 12.0 becomes
                         // "12", which then parses to Int16 12.
                         double newValue = sourceCell.NumericCellValue;
-                        propertyValue = Convert.ChangeType(newValue.ToString(), distanceType);
+                        propertyValue = Convert.ChangeType(newValue.ToString(), targetType);
                         break;
                     }
                 case "int32":
                     {
                         double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (int)Convert.ChangeType(newValue.ToString(), distanceType);
+                        propertyValue = Convert.ChangeType(newValue.ToString(), targetType);
                         break;
                     }
                 case "int":
                     {
                         double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (int)Convert.ChangeType(newValue.ToString(), distanceType);
+                        propertyValue = Convert.ChangeType(newValue.ToString(), targetType);
                         break;
                     }
                 case "float":
                     {
                         double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (decimal?)Convert.ChangeType(newValue.ToString(), Nullable.GetUnderlyingType(distanceType) ?? distanceType);
+                        propertyValue = (decimal?)Convert.ChangeType(newValue.ToString(), Nullable.GetUnderlyingType(targetType) ?? targetType);
                         break;
                     }
                 // Every Nullable<> target lands here and is read as its underlying type.
                 case "nullable`1":
                     {
-                        propertyValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(distanceType), sourceCell);
+                        propertyValue = GetExcelCellToProperty(Nullable.GetUnderlyingType(targetType), sourceCell);
                         break;
                     }
                 case "single":
                     {
                         double newValue = sourceCell.NumericCellValue;
-                        propertyValue = (float)Convert.ChangeType(newValue.ToString(), distanceType);
+                        propertyValue = Convert.ChangeType(newValue.ToString(), targetType);
                         break;
                     }
                 case "decimal":
                 case "double":
                     {
-                        propertyValue = Convert.ChangeType(sourceCell.NumericCellValue, distanceType);
+                        propertyValue = Convert.ChangeType(sourceCell.NumericCellValue, targetType);
                         break;
                     }
                 case "boolean":
@@ -1664,32 +1652,32 @@ namespace Branebex.Common.Utility
                     {
                         var value = "";
                         object propertyValueObj = null;
-                        PropertyInfo exitProperty = null;
+                        PropertyInfo property = null;
 
                         // Same one-level "Parent.Child" rule as on import. A null parent leaves
                         // the cell empty.
                         if (head[i].IndexOf(".") >= 0)
                         {
-                            var parentProperty = head[i].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                            var parentPropertyName = parentProperty[0];
-                            var childPropertyName = parentProperty[1];
-                            var parentExitProperty = item.GetType().GetProperty(parentPropertyName);
-                            if (parentExitProperty != null)
+                            var propertyNames = head[i].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                            var parentPropertyName = propertyNames[0];
+                            var childPropertyName = propertyNames[1];
+                            var parentProperty = item.GetType().GetProperty(parentPropertyName);
+                            if (parentProperty != null)
                             {
-                                var parentProertyVal = item.GetType().GetProperty(parentPropertyName).GetValue(item, null);
-                                exitProperty = parentExitProperty.PropertyType.GetProperty(childPropertyName);
-                                if (exitProperty != null && parentProertyVal != null)
+                                var parentPropertyVal = item.GetType().GetProperty(parentPropertyName).GetValue(item, null);
+                                property = parentProperty.PropertyType.GetProperty(childPropertyName);
+                                if (property != null && parentPropertyVal != null)
                                 {
-                                    propertyValueObj = exitProperty.GetValue(parentProertyVal, null);
+                                    propertyValueObj = property.GetValue(parentPropertyVal, null);
                                 }
                             }
                         }
                         else
                         {
-                            exitProperty = item.GetType().GetProperty(head[i]);
-                            if (exitProperty != null)
+                            property = item.GetType().GetProperty(head[i]);
+                            if (property != null)
                             {
-                                propertyValueObj = exitProperty.GetValue(item, null);
+                                propertyValueObj = property.GetValue(item, null);
                             }
                         }
 
