@@ -139,7 +139,6 @@ namespace Branebex.Common.BarCode
                     sf.Alignment = System.Drawing.StringAlignment.Center;
                     sf.LineAlignment = System.Drawing.StringAlignment.Near;
 
-                    Int32 x = image.Width / 2;
                     // The label band is one font height tall and sits at the bottom edge of the
                     // image.
                     Int32 y = image.Height - font.Height;

@@ -94,8 +94,7 @@ namespace Branebex.Common.BarCode
                     else
                         iSum += int.Parse(tempRawData.Substring(i, 1));
                 }
-                int tempSum;
-                tempSum = iEan + iSum;
+                int tempSum = iEan + iSum;
                 iCheck = tempSum % 10;
                 iCheck = 10 - iCheck;
                 // A remainder of 0 would give 10, so it maps to 0 and the check stays a single

@@ -11,29 +11,28 @@ namespace Branebex.Common.Utility
     {
         public static bool isDataFormal(string dateText)
         {
-            bool i = false;
+            bool isValid = false;
             if (dateText.Length > 0)
             {
                 DateTime time = DateTime.MinValue;
                 DateTime.TryParse(dateText, out time);
                 if (time != DateTime.MinValue)
                 {
-                    i = true;
+                    isValid = true;
                 }
             }
             else
             {
-                i = true;
+                isValid = true;
             }
-            return i;
+            return isValid;
         }
 
         //判断是否是正整数
         public static bool isPositiveInt(string Str)
         {
             bool Result = false;
-            string strRegex = "";
-            strRegex += "^[1-9]\\d*$";
+            string strRegex = "^[1-9]\\d*$";
             RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace;
             if (Regex.IsMatch(Str, strRegex, options)) Result = true;
             else Result = false;

@@ -126,8 +126,7 @@ namespace Branebex.Common.Utility
                     sb.Append("jsClose('parentsubmit')");
                     break;
                 case "this":
-                    string urlStr = page.Request.UrlReferrer == null ? "" : page.Request.UrlReferrer.ToString();
-                    string refstr = urlStr;
+                    string refstr = page.Request.UrlReferrer == null ? "" : page.Request.UrlReferrer.ToString();
                     if (refstr == "")
                     {
                         sb.Append("jsClose()");
@@ -241,15 +240,13 @@ namespace Branebex.Common.Utility
         /// <returns></returns>
         public static int GetAttachmentSize()
         {
-            string ReqisterSize = "";
-            var config = ConfigurationManager.AppSettings;
-            ReqisterSize = config["AttachmentSizeLimit"];
+            string sizeLimit = ConfigurationManager.AppSettings["AttachmentSizeLimit"];
 
-            if (string.IsNullOrEmpty(ReqisterSize))
+            if (string.IsNullOrEmpty(sizeLimit))
             {
-                ReqisterSize = "50";     //附件大小 預設50MB, 與TP_SYSTEM_BASIC裡的欄位預設值也應做相對應調整
+                sizeLimit = "50";     //附件大小 預設50MB, 與TP_SYSTEM_BASIC裡的欄位預設值也應做相對應調整
             }
-            return Convert.ToInt32(ReqisterSize);
+            return Convert.ToInt32(sizeLimit);
         }
 
         /// <summary>
@@ -329,10 +326,10 @@ namespace Branebex.Common.Utility
             {
                 
                 var serverFilePath = System.Web.HttpContext.Current.Server.MapPath(filePath);
-                var pipeFloderPath = (Path.GetDirectoryName(serverFilePath));
-                if (!Directory.Exists(pipeFloderPath))
+                var folderPath = Path.GetDirectoryName(serverFilePath);
+                if (!Directory.Exists(folderPath))
                 {
-                    Directory.CreateDirectory(pipeFloderPath);
+                    Directory.CreateDirectory(folderPath);
                 }
                 using (var fs = new FileStream(serverFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
@@ -521,8 +518,8 @@ namespace Branebex.Common.Utility
             byte[] arrCn = System.Text.Encoding.Default.GetBytes(cnChar);
             if (arrCn.Length > 1)
             {
-                int area = (short)arrCn[0];
-                int pos = (short)arrCn[1];
+                int area = arrCn[0];
+                int pos = arrCn[1];
                 int code = (area << 8) + pos;
                 int[] areacode = {
                             45217,45253,45761,46318,46826,47010,47297,47614,48119,48119,49062,49324,49896,50371,50614,50622,50906,51387,51446,52218,52698,52698,52698,52980,53689,54481 };

@@ -23,9 +23,9 @@ namespace Branebex.Common.XML
             var root = GetRoot(strBody);
             var key = GetCommand(strBody);
 
-            XmlSerializer tmpFormatter;
-            cache.TryGetValue(key, out tmpFormatter);
-            if (tmpFormatter == null)
+            XmlSerializer serializer;
+            cache.TryGetValue(key, out serializer);
+            if (serializer == null)
             {
                 var xRoot = new XmlAttributes();
                 xRoot.XmlRoot = new XmlRootAttribute(root);
@@ -33,17 +33,17 @@ namespace Branebex.Common.XML
                 var xOver = new XmlAttributeOverrides();
                 xOver.Add(typeof(T), xRoot);
 
-                tmpFormatter = new XmlSerializer(typeof(T), xOver);
+                serializer = new XmlSerializer(typeof(T), xOver);
                 if (!cache.ContainsKey(key))
                 {
-                    cache[key] = tmpFormatter;
+                    cache[key] = serializer;
                 }
             }
-            var obj = default(object);
+            object obj;
             using (Stream msInput = new MemoryStream(Encoding.GetEncoding("GB2312").GetBytes(strBody)))
             using (XmlReader reader = XmlReader.Create(msInput, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
             {
-                obj = tmpFormatter.Deserialize(reader);
+                obj = serializer.Deserialize(reader);
             }
 
             return (T)obj;
